@@ -1,0 +1,15 @@
+using FileJuggler.RegisteredClasses;
+using FileJuggler.ViewModels.Conditions;
+using FileJuggler.ViewModels.Variables;
+using FileJugglerCore.Actions;
+using FileJugglerCore.Conditions;
+
+namespace FileJuggler.ViewModels.Actions
+{
+	public class DefaultViewModel : ActionViewModel
+	{
+		public DefaultViewModel(Action condition, ViewModelServices viewModelServices) : base(viewModelServices)
+		{
+		}
+	}
+}
