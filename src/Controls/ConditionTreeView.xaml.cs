@@ -160,6 +160,7 @@ namespace FileJuggler.Controls
                     // Move item to target location
                     int index = target.Parent.Children.IndexOf(target);
                     data.Parent.Children.Remove(data);
+                    data.Parent = target.Parent;
                     target.Parent.Children.Insert(index, data);
                 }
             }

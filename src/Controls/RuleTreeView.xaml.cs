@@ -183,6 +183,14 @@ namespace FileJuggler.Controls
 								insertPosition++;
 							}
 
+							// DragDropMove counts the index after the dragged item is removed, so an item
+							// that stands before the target in the same list shifts the index down by one.
+							int draggedIndex = this.targetList.IndexOf(item);
+							if (draggedIndex != -1 && draggedIndex < insertPosition)
+							{
+								insertPosition--;
+							}
+
 							// A result of -1 aborts the move with an exception instead of passing
 							// an invalid index on.
 							if (insertPosition == -1)

@@ -248,6 +248,8 @@ namespace FileJuggler.ViewModels
             }
             else
             {
+                // Interval mode is set first, so the IntervalDurationIndex setter below keeps the stored interval.
+                intervalModeEnabled = true;
                 var interval = watchDirectory.Interval;
                 if (interval >= 60)
                 {
@@ -267,7 +269,6 @@ namespace FileJuggler.ViewModels
                     intervalNumber = interval.ToString();
                     IntervalDurationIndex = 0;
                 }
-                intervalModeEnabled = true;
             }
 
             OnPropertyChanged("IntervalNumber");

@@ -178,8 +178,8 @@ namespace FileJuggler.ViewModels.Actions
 						authToken = evernoteAuthorization.AuthToken;
 						HasAuthToken = true;
 						UpdateNotebooks();
-						evernoteAuthorization = null;
 					}
+					evernoteAuthorization = null;
 				};
 			}
 			evernoteAuthorization.ShowDialog();
