@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Windows;
-using FileJugglerCore.LogFile;
 
 namespace FileJuggler
 {
@@ -100,7 +99,7 @@ namespace FileJuggler
             }
             catch (Exception exception)
             {
-                Log.AddError("Could not submit feedback form: " + exception.Message);
+                ((App)Application.Current).Controller.Logger.Error("Could not submit feedback form: {message}", exception.Message);
                 doWorkEventArgs.Result = false;
             }
         }

@@ -1,5 +1,6 @@
 using FileJugglerCore;
 using FileJugglerCore.Conditions;
+using FileJugglerCore.Monitor;
 using System;
 using System.IO;
 using System.Windows;

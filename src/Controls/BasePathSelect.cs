@@ -8,7 +8,6 @@ using System.Drawing;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Brush = System.Windows.Media.Brush;
-using FileJuggler.Resources;
 using FileJugglerCore.FileSystem;
 
 namespace FileJuggler.Controls

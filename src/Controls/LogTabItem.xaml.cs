@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using FileJuggler.ViewModels;
-using FileJuggler.ViewModels.Log;
 
 namespace FileJuggler.Controls
 {

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using FileJuggler.RegisteredClasses;
-using FileJuggler.ViewModels.Log;
 using FileJuggler.ViewModels.RuleViewModels;
 using FileJuggler.ViewModels.Variables;
 using FileJugglerCore;
@@ -172,6 +171,14 @@ namespace FileJuggler.ViewModels
 
             newRule.SetNewRuleDefaults();
 
+            AddRule(newRule);
+        }
+
+        /// <summary>
+        /// Adds the given rule at the end of the top level and opens it for editing.
+        /// </summary>
+        public void AddRule(Rule newRule)
+        {
             Controller.RuleItems.Add(newRule);
             EditRuleItem(newRule);
         }

@@ -6,7 +6,6 @@
  * shown in the log, and when the configuration is saved; in the last case the rule descriptions
  * are reloaded first.
  */
-using FileJuggler.Messages;
 using FileJugglerCore;
 using FileJugglerCore.Log;
 using FileJugglerCore.State.LiteDb.RuleDescriptions;
@@ -49,8 +48,9 @@ namespace FileJuggler.ViewModels
 		/// </summary>
 		/// <param name="ruleDescriptionEnumerable">The rule description enumerable.</param>
 		/// <param name="viewModelServices">The view model services.</param>
+		/// <param name="logger">The controller's logger.</param>
 		public LogViewModel(IRuleDescriptionsEnumerator ruleDescriptionEnumerable,
-			ViewModelServices viewModelServices)
+			ViewModelServices viewModelServices, IFileJugglerLogger logger)
 		{
 			this.viewModelServices = viewModelServices;
 			this.ruleDescriptionEnumerable = ruleDescriptionEnumerable;

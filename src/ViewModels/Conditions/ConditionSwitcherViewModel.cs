@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using FileJuggler.Configs.RegisteredClasses;
 using FileJuggler.Controls;
 using FileJuggler.ViewModels.Variables;
 using FileJugglerCore.Conditions;

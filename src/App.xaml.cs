@@ -1,0 +1,82 @@
+/*
+ * Starts the program: it loads the configuration and the controller, the licence state and the
+ * registered classes, puts the icon in the tray, opens the main window (left hidden when started
+ * with the "minimized" argument), runs any command the Explorer shell extension left, checks for
+ * updates and starts the rules. Closing the main window only hides it while rules run, so the
+ * program ends explicitly: from the tray icon's Close item, or when the main window really closes.
+ */
+using System.Linq;
+using System.Windows;
+using FileJuggler.RegisteredClasses;
+using FileJuggler.Updates;
+using FileJugglerCore;
+using MouseButtons = System.Windows.Forms.MouseButtons;
+
+namespace FileJuggler
+{
+    public partial class App : Application
+    {
+        public LicenseHelper License { get; private set; }
+        public Controller Controller { get; private set; }
+        public IRegisteredClassesAccessor RegisteredClassesAccessor { get; private set; }
+        public RegisteredVariables Variables { get; private set; }
+        public RegisteredConditions Conditions => RegisteredClassesAccessor.Conditions;
+        public RegisteredActions Actions => RegisteredClassesAccessor.Actions;
+        public FileJugglerNotificationIcon NotificationIcon { get; private set; }
+        public SalesIncentives Incentives { get; private set; }
+
+        /// <summary>
+        /// Set while the program ends, so that closing the main window is not turned into hiding it.
+        /// </summary>
+        public bool ShuttingDown { get; private set; }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
+
+            Controller = new Controller();
+            License = new LicenseHelper();
+            AppConfig.SetConfiguration(CoreConfig.Instance);
+            RegisteredClassesAccessor = new RegisteredClassesAccessor(Controller);
+            Variables = RegisteredClassesAccessor.Variables;
+
+            NotificationIcon = new FileJugglerNotificationIcon();
+            NotificationIcon.MouseClick += (sender, args) =>
+            {
+                if (args.Button == MouseButtons.Left)
+                {
+                    MainWindow.Show();
+                    MainWindow.WindowState = WindowState.Normal;
+                    MainWindow.Activate();
+                }
+            };
+            NotificationIcon.CloseClick += (sender, args) => ShutDown();
+
+            Incentives = new SalesIncentives(Controller, NotificationIcon, License);
+            Incentives.Startup();
+
+            MainWindow = new MainWindow();
+            MainWindow.Closed += (sender, args) => ShutDown();
+            if (!e.Args.Contains("minimized"))
+            {
+                MainWindow.Show();
+            }
+
+            ShellExtensionCommands.RunShellExtensionCommands();
+            UpdateChecker.CheckForUpdates(this);
+
+            Controller.Start();
+        }
+
+        private void ShutDown()
+        {
+            if (ShuttingDown) return;
+            ShuttingDown = true;
+
+            Controller.Stop();
+            NotificationIcon.Remove();
+            Shutdown();
+        }
+    }
+}
