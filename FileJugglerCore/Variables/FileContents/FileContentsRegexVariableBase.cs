@@ -1,0 +1,135 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using FileJugglerCore.FileContentReading;
+using FileJugglerCore.Log;
+using LiteDB;
+
+namespace FileJugglerCore.Variables.FileContents
+{
+    /// <summary>
+    /// A variable whose value is found in a file's contents by a regular expression that each kind of
+    /// variable builds from its own settings. Occurrence chooses the first or last match.
+    /// </summary>
+    public abstract class FileContentsRegexVariableBase : Variable
+    {
+        public ContentOccurrence Occurrence { get; set; }
+
+        /// <summary>
+        /// Position of the value found by the last ExtractFromText, null when nothing was found.
+        /// </summary>
+        [BsonIgnore]
+        public FileContentsPreviewPosition PreviewPosition { get; private set; }
+
+        public override string GetValue(RuleFileInformation fileInformation, IFileJugglerLogger logger)
+        {
+            string text;
+            try
+            {
+                text = FileContentReader.Create(fileInformation.FileInfo).ReadContent();
+            }
+            catch (FileContentReaderException exception)
+            {
+                logger.Warning("{message}", exception.Message);
+                text = null;
+            }
+
+            ExtractFromText(text);
+            return Content ?? "";
+        }
+
+        /// <summary>
+        /// Searches the text and sets Content to the value found (null when nothing is found) and PreviewPosition.
+        /// </summary>
+        public void ExtractFromText(string text)
+        {
+            Content = null;
+            PreviewPosition = null;
+
+            Regex regex = CreateRegex();
+            if (regex == null || string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+
+            MatchCollection matches = regex.Matches(text);
+            if (matches.Count == 0)
+            {
+                return;
+            }
+
+            Match match = Occurrence == ContentOccurrence.Last ? matches[matches.Count - 1] : matches[0];
+            Group capture = GetCapture(match);
+            bool captured = capture != null && capture.Success;
+            PreviewPosition = new FileContentsPreviewPosition
+            {
+                MatchIndex = match.Index,
+                MatchLength = match.Length,
+                CaptureIndex = captured ? capture.Index : (int?)null,
+                CaptureLength = captured ? capture.Length : (int?)null
+            };
+            Content = capture != null ? capture.Value : GetMatchValue(match.Value);
+        }
+
+        /// <summary>
+        /// The expression to search with, null when the settings give none.
+        /// </summary>
+        protected abstract Regex CreateRegex();
+
+        /// <summary>
+        /// The capture group whose text is the value instead of the whole match, null for the whole match.
+        /// </summary>
+        protected virtual Group GetCapture(Match match)
+        {
+            return null;
+        }
+
+        protected virtual string GetMatchValue(string matchedText)
+        {
+            return matchedText;
+        }
+
+        protected static Regex TryCreateRegex(string pattern, RegexOptions options)
+        {
+            if (string.IsNullOrEmpty(pattern))
+            {
+                return null;
+            }
+
+            try
+            {
+                return new Regex(pattern, options);
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Finds any of the texts (trimmed, empty ones skipped), ignoring case; at one position the first listed wins.
+        /// </summary>
+        protected static Regex CreateListRegex(IEnumerable<string> texts)
+        {
+            return TryCreateRegex(
+                string.Join("|", texts.Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => Regex.Escape(t.Trim()))),
+                RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>
+        /// The first of the texts that the matched text stands for.
+        /// </summary>
+        protected static int FindListIndex(IList<string> texts, string matchedText)
+        {
+            for (int i = 0; i < texts.Count; i++)
+            {
+                if (texts[i] != null && string.Equals(texts[i].Trim(), matchedText, System.StringComparison.CurrentCultureIgnoreCase))
+                {
+                    return i;
+                }
+            }
+
+            return -1;
+        }
+    }
+}
