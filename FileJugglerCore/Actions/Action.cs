@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using FileJugglerCore.Log;
+
+namespace FileJugglerCore.Actions
+{
+    /// <summary>
+    /// One step a rule applies to a file. Run returns the path later actions act on: the file's new
+    /// path after a move or rename, the copy's path when a copy is followed, or null when the file is
+    /// gone. Failures throw; the rule logs them and stops the file's remaining actions.
+    /// </summary>
+    public abstract class Action : ICloneable
+    {
+        public abstract string Run(RuleFileInformation file, IFileJugglerLogger logger);
+
+        public virtual object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+        /// <summary>The target folder with variables replaced, plus the file's subfolder below its watched folder when asked.</summary>
+        protected static string GetTargetFolder(RuleFileInformation file, string targetDirectory, bool maintainSubfolderStructure)
+        {
+            string folder = file.ReplaceVariables(targetDirectory);
+            if (maintainSubfolderStructure && !string.IsNullOrEmpty(file.WatchDirectoryPath))
+            {
+                string relative = GetRelativePath(file.WatchDirectoryPath, file.FileInfo.DirectoryName);
+                if (relative.Length > 0) folder = Path.Combine(folder, relative);
+            }
+            return folder;
+        }
+
+        /// <summary>The path of the file's folder below the watched folder, "" when it is the watched folder.</summary>
+        protected static string GetRelativePath(string baseFolder, string folder)
+        {
+            string basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            string fullFolder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            if (fullFolder.Length > basePath.Length && fullFolder.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                return fullFolder.Substring(basePath.Length + 1);
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// Decides the path to write to when the target may exist: the target itself (Overwrite deletes
+        /// the existing file), a numbered free name (AddNumber), or null to leave the file (Skip).
+        /// </summary>
+        protected static string ResolveTarget(string target, TargetFileExistsHandling handling, string sourcePath, IFileJugglerLogger logger)
+        {
+            if (!File.Exists(target) || string.Equals(Path.GetFullPath(target), Path.GetFullPath(sourcePath), StringComparison.OrdinalIgnoreCase))
+            {
+                return target;
+            }
+            switch (handling)
+            {
+                case TargetFileExistsHandling.Overwrite:
+                    File.Delete(target);
+                    return target;
+                case TargetFileExistsHandling.Skip:
+                    logger.Information("Target file {target} exists, file skipped", target);
+                    return null;
+                default:
+                    return GetFreeFileName(target);
+            }
+        }
+
+        /// <summary>"name.ext" becomes "name (2).ext", "name (3).ext" ... until the name is free.</summary>
+        protected static string GetFreeFileName(string path)
+        {
+            string folder = Path.GetDirectoryName(path);
+            string name = Path.GetFileNameWithoutExtension(path);
+            string extension = Path.GetExtension(path);
+            for (int i = 2; ; i++)
+            {
+                string candidate = Path.Combine(folder, name + " (" + i + ")" + extension);
+                if (!File.Exists(candidate)) return candidate;
+            }
+        }
+
+        /// <summary>Moves the file to target (creating its folder) and returns the new path, or the old path when skipped.</summary>
+        protected static string MoveTo(RuleFileInformation file, string target, TargetFileExistsHandling handling, IFileJugglerLogger logger)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            string resolved = ResolveTarget(target, handling, file.FullName, logger);
+            if (resolved == null) return file.FullName;
+            if (!string.Equals(resolved, file.FullName, StringComparison.Ordinal))
+            {
+                File.Move(file.FullName, resolved);
+            }
+            return resolved;
+        }
+
+        /// <summary>Removes the file's folder, and its parents below the watched folder, while they are empty.</summary>
+        protected static void RemoveEmptyFolders(RuleFileInformation file, IFileJugglerLogger logger)
+        {
+            var folder = file.FileInfo.Directory;
+            string watched = string.IsNullOrEmpty(file.WatchDirectoryPath) ? null
+                : Path.GetFullPath(file.WatchDirectoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            while (folder != null && folder.Exists && !folder.EnumerateFileSystemInfos().Any()
+                   && !string.Equals(folder.FullName.TrimEnd(Path.DirectorySeparatorChar), watched, StringComparison.OrdinalIgnoreCase))
+            {
+                folder.Delete();
+                logger.Information("Removed empty folder {folder}", folder.FullName);
+                if (watched == null) break;
+                folder = folder.Parent;
+            }
+        }
+    }
+
+    public enum TargetFileExistsHandling
+    {
+        [System.ComponentModel.Description("Overwrite the existing file")]
+        Overwrite,
+        [System.ComponentModel.Description("Add a number to the file name")]
+        AddNumber,
+        [System.ComponentModel.Description("Skip the file")]
+        Skip,
+    }
+}

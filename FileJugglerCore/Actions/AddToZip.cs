@@ -1,0 +1,59 @@
+using System.IO;
+using System.IO.Compression;
+using FileJugglerCore.Log;
+
+namespace FileJugglerCore.Actions
+{
+    /// <summary>
+    /// Adds the file to the zip archive TargetZipFile (created when missing). With
+    /// MaintainSubfolderStructure the entry keeps its folder below the watched folder. TargetFileExists
+    /// decides what happens when the archive already holds an entry of that name.
+    /// </summary>
+    public class AddToZip : Action
+    {
+        public string TargetZipFile { get; set; }
+        public bool MaintainSubfolderStructure { get; set; }
+        public TargetFileExistsHandling TargetFileExists { get; set; }
+
+        public override string Run(RuleFileInformation file, IFileJugglerLogger logger)
+        {
+            string zipPath = file.ReplaceVariables(TargetZipFile);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(zipPath)));
+
+            string entryName = file.FileInfo.Name;
+            if (MaintainSubfolderStructure && !string.IsNullOrEmpty(file.WatchDirectoryPath))
+            {
+                string relative = GetRelativePath(file.WatchDirectoryPath, file.FileInfo.DirectoryName);
+                if (relative.Length > 0) entryName = Path.Combine(relative, entryName);
+            }
+            entryName = entryName.Replace('\\', '/');
+
+            using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Update))
+            {
+                var existing = archive.GetEntry(entryName);
+                if (existing != null)
+                {
+                    if (TargetFileExists == TargetFileExistsHandling.Skip)
+                    {
+                        logger.Information("{entry} is already in {target}, file skipped", entryName, zipPath);
+                        return file.FullName;
+                    }
+                    if (TargetFileExists == TargetFileExistsHandling.Overwrite)
+                    {
+                        existing.Delete();
+                    }
+                    else
+                    {
+                        string name = entryName.Substring(0, entryName.Length - Path.GetExtension(entryName).Length);
+                        int i = 2;
+                        while (archive.GetEntry(name + " (" + i + ")" + Path.GetExtension(entryName)) != null) i++;
+                        entryName = name + " (" + i + ")" + Path.GetExtension(entryName);
+                    }
+                }
+                archive.CreateEntryFromFile(file.FullName, entryName);
+            }
+            logger.Information("Added to zip file {target}", zipPath);
+            return file.FullName;
+        }
+    }
+}

@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using FileJugglerCore.CustomCollections;
+using FileJugglerCore.ExceptionReporting;
+using FileJugglerCore.Log;
+using FileJugglerCore.State.LiteDb;
+using FileJugglerCore.State.LiteDb.Controller;
+using FileJugglerCore.State.LiteDb.RuleDescriptions;
+using FileJugglerCore.Variables;
+using LiteDB;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
+
+namespace FileJugglerCore
+{
+    /// <summary>
+    /// Holds the configuration (rule tree and variables) loaded from the database in the configuration
+    /// folder, saves, exports and imports it, keeps the log, and starts and stops the enabled rules.
+    /// </summary>
+    public class Controller
+    {
+        private const string RuleItemsCollection = "ruleitems";
+        private const string VariablesCollection = "variables";
+
+        private readonly LiteDatabase database;
+        private readonly LoggingLevelSwitch levelSwitch = new LoggingLevelSwitch();
+        private readonly LiteDbRuleDescriptions ruleDescriptions;
+        private readonly object runLock = new object();
+        private bool running;
+
+        public Controller()
+        {
+            database = LiteDbDatabase.Current;
+            ControllerState = new LiteDbControllerState(database);
+
+            levelSwitch.MinimumLevel = ControllerState.LogSettings.LogDebug ? LogEventLevel.Debug : LogEventLevel.Information;
+            ControllerState.LogSettings.Changed += (s, e) =>
+                levelSwitch.MinimumLevel = ControllerState.LogSettings.LogDebug ? LogEventLevel.Debug : LogEventLevel.Information;
+            var serilogLogger = new LoggerConfiguration()
+                .MinimumLevel.ControlledBy(levelSwitch)
+                .WriteTo.Sink(new LiteDbSink(database))
+                .CreateLogger();
+            Serilog.Log.Logger = serilogLogger;
+            Logger = new FileJugglerLogger(serilogLogger, new ExceptionReporter());
+            LogStats = new LogStats(database, LiteDbDatabase.CurrentFile);
+            ruleDescriptions = new LiteDbRuleDescriptions(database);
+
+            Variables = PredefinedVariables.Create();
+            foreach (var document in database.GetCollection(VariablesCollection).FindAll().OrderBy(d => d["_id"].AsInt32))
+            {
+                Variables.Add((Variable)database.Mapper.Deserialize(typeof(Variable), document["item"]));
+            }
+
+            RuleItems = new AsyncObservableCollection<RuleItem>();
+            foreach (var document in database.GetCollection(RuleItemsCollection).FindAll().OrderBy(d => d["_id"].AsInt32))
+            {
+                RuleItems.Add((RuleItem)database.Mapper.Deserialize(typeof(RuleItem), document["item"]));
+            }
+            SetControllerOnRules();
+        }
+
+        public AsyncObservableCollection<RuleItem> RuleItems { get; }
+
+        /// <summary>Every rule, also those in groups.</summary>
+        public IEnumerable<Rule> Rules => RuleIterator.GetRules(RuleItems, false);
+
+        public IEnumerable<Rule> EnabledRules => RuleIterator.GetRules(RuleItems, true);
+
+        /// <summary>The predefined variables, the templates for user variables and the user's own variables.</summary>
+        public List<Variable> Variables { get; }
+
+        public ControllerStatus Status { get; } = new ControllerStatus();
+        public IFileJugglerLogger Logger { get; }
+        public LogStats LogStats { get; }
+        public IRuleDescriptionsEnumerator RuleDescriptions => ruleDescriptions;
+        public LiteDbControllerState ControllerState { get; }
+
+        /// <summary>Raised after SaveConfiguration, possibly off the UI thread.</summary>
+        public event EventHandler ConfigurationSaved;
+
+        /// <summary>Raised by PurgeLog on the caller's thread.</summary>
+        public event EventHandler LogPurged;
+
+        /// <summary>Starts the enabled rules, after purging old log entries when that is set.</summary>
+        public void Start()
+        {
+            PurgeLog();
+            lock (runLock)
+            {
+                running = true;
+                StartRules();
+            }
+        }
+
+        public void Stop()
+        {
+            lock (runLock)
+            {
+                running = false;
+                foreach (var rule in Rules) rule.Stop();
+                Status.ActivityStatusMessage = "Rules are stopped";
+            }
+        }
+
+        private void StartRules()
+        {
+            SetControllerOnRules();
+            foreach (var rule in Rules) rule.Stop();
+            int count = 0;
+            foreach (var rule in EnabledRules)
+            {
+                rule.Start();
+                count++;
+            }
+            Status.ActivityStatusMessage = count == 1 ? "1 rule is running" : count + " rules are running";
+        }
+
+        private void SetControllerOnRules()
+        {
+            foreach (var rule in Rules) rule.SetController(this);
+        }
+
+        /// <summary>
+        /// Saves the rule tree and the user's variables, stores the rule descriptions for the log,
+        /// restarts the rules when they run, and raises ConfigurationSaved.
+        /// </summary>
+        public void SaveConfiguration()
+        {
+            lock (runLock)
+            {
+                var ruleItems = database.GetCollection(RuleItemsCollection);
+                ruleItems.DeleteAll();
+                ruleItems.InsertBulk(RuleItems.ToList().Select((item, index) => new BsonDocument
+                {
+                    ["_id"] = index,
+                    ["item"] = database.Mapper.Serialize(typeof(RuleItem), item),
+                }));
+
+                var variables = database.GetCollection(VariablesCollection);
+                variables.DeleteAll();
+                variables.InsertBulk(Variables.ToArray().Where(v => v.Type == VariableType.User).Select((variable, index) => new BsonDocument
+                {
+                    ["_id"] = index,
+                    ["item"] = database.Mapper.Serialize(typeof(Variable), variable),
+                }));
+
+                ruleDescriptions.Update(Rules);
+                if (running) StartRules();
+                else SetControllerOnRules();
+            }
+            ConfigurationSaved?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Writes the rule tree and the user's variables to an XML file.</summary>
+        public void ExportConfiguration(string path)
+        {
+            var root = new XElement("FileJugglerConfiguration");
+            foreach (var item in RuleItems.ToList())
+            {
+                root.Add(new XElement("RuleItem", JsonSerializer.Serialize(database.Mapper.Serialize(typeof(RuleItem), item))));
+            }
+            foreach (var variable in Variables.ToArray().Where(v => v.Type == VariableType.User))
+            {
+                root.Add(new XElement("Variable", JsonSerializer.Serialize(database.Mapper.Serialize(typeof(Variable), variable))));
+            }
+            new XDocument(root).Save(path);
+        }
+
+        /// <summary>
+        /// Adds the rules (by RuleId) and variables (by Id) of an exported file that the configuration
+        /// lacks, saves, and counts what was added. A group is added with those of its rules that are new.
+        /// </summary>
+        public void ImportConfiguration(string path, out int importedRules, out int importedVariables)
+        {
+            var root = XDocument.Load(path).Root;
+            importedVariables = 0;
+            foreach (var element in root.Elements("Variable"))
+            {
+                var variable = (Variable)database.Mapper.Deserialize(typeof(Variable), JsonSerializer.Deserialize(element.Value));
+                if (Variables.Any(v => v.Id == variable.Id)) continue;
+                Variables.Add(variable);
+                importedVariables++;
+            }
+
+            var existing = new HashSet<Guid>(Rules.Select(r => r.RuleId));
+            importedRules = 0;
+            foreach (var element in root.Elements("RuleItem"))
+            {
+                var item = (RuleItem)database.Mapper.Deserialize(typeof(RuleItem), JsonSerializer.Deserialize(element.Value));
+                int added = RemoveExistingRules(item, existing);
+                if (added == 0) continue;
+                RuleItems.Add(item);
+                importedRules += added;
+            }
+
+            if (importedRules > 0 || importedVariables > 0) SaveConfiguration();
+        }
+
+        /// <summary>Removes from a group the rules already present; returns the number of new rules left in the item.</summary>
+        private static int RemoveExistingRules(RuleItem item, HashSet<Guid> existing)
+        {
+            if (item is Rule rule)
+            {
+                return existing.Add(rule.RuleId) ? 1 : 0;
+            }
+            var group = (RuleGroup)item;
+            int count = 0;
+            foreach (var child in group.Rules.ToList())
+            {
+                int added = RemoveExistingRules(child, existing);
+                if (added == 0) group.Rules.Remove(child);
+                count += added;
+            }
+            return count;
+        }
+
+        /// <summary>Deletes log entries older than the set number of days when purging is on, then raises LogPurged.</summary>
+        public void PurgeLog()
+        {
+            var settings = ControllerState.LogSettings;
+            if (settings.PurgeLog)
+            {
+                var log = database.GetCollection(LiteDbSink.CollectionName);
+                int deleted = log.DeleteMany(BsonExpression.Create("_t < @0", new BsonValue(DateTime.Now.AddDays(-settings.LogPurgeAfterDays))));
+                if (deleted > 0) Logger.Information("Purged {count} log entries older than {days} days", deleted, settings.LogPurgeAfterDays);
+            }
+            LogPurged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>The variables the rule's conditions and actions refer to.</summary>
+        public IEnumerable<VariableUsage> GetUsedVariables(Rule rule)
+        {
+            var ids = new HashSet<Guid>(rule.GetUsedVariableIds());
+            return Variables.ToArray().Where(v => ids.Contains(v.Id)).Select(v => new VariableUsage(v)).ToList();
+        }
+    }
+}

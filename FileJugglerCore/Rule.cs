@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using FileJugglerCore.Conditions;
+using FileJugglerCore.Log;
+using FileJugglerCore.Monitor;
+using FileJugglerCore.State;
+using LiteDB;
+using Action = FileJugglerCore.Actions.Action;
+
+namespace FileJugglerCore
+{
+    /// <summary>
+    /// Watches folders, tests each new or changed file against Condition and runs Actions on it in order.
+    /// </summary>
+    public class Rule : RuleItem
+    {
+        private Controller controller;
+        private RuleState state;
+        private RuleStatus status;
+        private List<DirectoryMonitor> monitors;
+        private BlockingCollection<QueuedFile> queue;
+        private ConcurrentDictionary<string, bool> queued;
+        private Task worker;
+
+        public Guid RuleId { get; set; } = Guid.NewGuid();
+        public bool Enabled { get; set; }
+        public List<WatchDirectory> WatchDirectories { get; set; } = new List<WatchDirectory>();
+        public Condition Condition { get; set; }
+        public List<Action> Actions { get; set; } = new List<Action>();
+
+        [BsonIgnore]
+        public RuleState State => state ?? (state = new RuleState(this));
+
+        [BsonIgnore]
+        public RuleStatus Status => status ?? (status = new RuleStatus(this));
+
+        /// <summary>Raised on the processing thread after a file was processed.</summary>
+        public event EventHandler<FileProcessEventArgs> FileProcessed;
+
+        public void SetNewRuleDefaults()
+        {
+            Description = "New Rule";
+            Enabled = true;
+            Condition = new ConditionListAll();
+        }
+
+        public void SetController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
+        /// <summary>A copy with the same RuleId, copied conditions, actions and folders, and no subscribers.</summary>
+        public override object Clone()
+        {
+            var clone = (Rule)MemberwiseClone();
+            clone.FileProcessed = null;
+            clone.state = null;
+            clone.status = null;
+            clone.monitors = null;
+            clone.queue = null;
+            clone.worker = null;
+            clone.WatchDirectories = WatchDirectories.Select(w => w.Clone()).ToList();
+            clone.Condition = (Condition)Condition?.Clone();
+            clone.Actions = Actions.Select(a => (Action)a.Clone()).ToList();
+            return clone;
+        }
+
+        private IFileJugglerLogger Logger => controller.Logger.ForContext("rule", RuleId.ToString());
+
+        /// <summary>The ids of the variables this rule's conditions and actions use.</summary>
+        public IEnumerable<Guid> GetUsedVariableIds()
+        {
+            var ids = new HashSet<Guid>();
+            AddConditionVariables(Condition, ids);
+            foreach (var action in Actions)
+            {
+                foreach (var property in action.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanRead))
+                {
+                    ids.UnionWith(RuleFileInformation.GetVariableIds((string)property.GetValue(action)));
+                }
+            }
+            return ids;
+        }
+
+        private static void AddConditionVariables(Condition condition, HashSet<Guid> ids)
+        {
+            switch (condition)
+            {
+                case ConditionList list:
+                    foreach (var child in list.Conditions) AddConditionVariables(child, ids);
+                    break;
+                case TextVariableCondition text:
+                    ids.Add(text.VariableId);
+                    if (text.SearchType == TextSearchType.VariableValue) ids.Add(text.SearchVariableId);
+                    ids.UnionWith(RuleFileInformation.GetVariableIds(text.SearchText));
+                    break;
+                case VariableCondition variableCondition:
+                    ids.Add(variableCondition.VariableId);
+                    break;
+            }
+        }
+
+        /// <summary>Runs the rule once on the given files, whether processed before or not.</summary>
+        public Task RunOnce(IEnumerable<string> files)
+        {
+            var list = files.ToList();
+            return Task.Run(() =>
+            {
+                foreach (var file in list)
+                {
+                    ProcessFile(file, null, false);
+                }
+            });
+        }
+
+        /// <summary>Starts watching the folders: files found are processed one at a time on the rule's own thread.</summary>
+        internal void Start()
+        {
+            Stop();
+            queue = new BlockingCollection<QueuedFile>();
+            queued = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+            var currentQueue = queue;
+            worker = Task.Factory.StartNew(() => ProcessQueue(currentQueue), TaskCreationOptions.LongRunning);
+            monitors = WatchDirectories.Where(w => !string.IsNullOrEmpty(w.Path))
+                .Select(w => new DirectoryMonitor(w, path => Enqueue(currentQueue, path, w), Logger)).ToList();
+            foreach (var monitor in monitors) monitor.Start();
+            Status.SetActivity(RuleActivityStatus.Waiting, "Watching " + monitors.Count + (monitors.Count == 1 ? " folder" : " folders"));
+            Logger.Debug("Rule {description} started", Description);
+        }
+
+        internal void Stop()
+        {
+            if (monitors == null) return;
+            foreach (var monitor in monitors) monitor.Dispose();
+            monitors = null;
+            queue.CompleteAdding();
+            worker.Wait(TimeSpan.FromSeconds(30));
+            Status.SetActivity(RuleActivityStatus.Stopped, "Stopped");
+        }
+
+        private void Enqueue(BlockingCollection<QueuedFile> target, string path, WatchDirectory watchDirectory)
+        {
+            if (!target.IsAddingCompleted && queued.TryAdd(path, true))
+            {
+                try
+                {
+                    target.Add(new QueuedFile { Path = path, WatchDirectory = watchDirectory });
+                }
+                catch (InvalidOperationException)
+                {
+                    // The rule stopped meanwhile.
+                }
+            }
+        }
+
+        private void ProcessQueue(BlockingCollection<QueuedFile> source)
+        {
+            foreach (var file in source.GetConsumingEnumerable())
+            {
+                queued.TryRemove(file.Path, out _);
+                if (!WaitUntilReadable(file.Path)) continue;
+                ProcessFile(file.Path, file.WatchDirectory.Path, true);
+                if (source.Count == 0) Status.SetActivity(RuleActivityStatus.Waiting, "Waiting for files");
+            }
+        }
+
+        /// <summary>Waits while another program still writes the file; false when it is gone.</summary>
+        private static bool WaitUntilReadable(string path)
+        {
+            for (int attempt = 0; attempt < 20; attempt++)
+            {
+                if (!File.Exists(path)) return false;
+                try
+                {
+                    using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        return true;
+                    }
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(500);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>Tests the file and, when it matches, runs the actions on it and records it as processed.</summary>
+        internal void ProcessFile(string path, string watchDirectoryPath, bool checkState)
+        {
+            var logger = Logger.ForContext("file", path);
+            try
+            {
+                var usedVariables = controller.GetUsedVariables(this).ToList();
+                var file = new RuleFileInformation(new FileInfo(path), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
+                if (checkState && State.ShouldIgnoreFile(file)) return;
+
+                if (Condition == null || !Condition.Evaluate(file, logger).Result)
+                {
+                    logger.Debug("File {file} does not match the conditions");
+                    return;
+                }
+
+                Status.SetActivity(RuleActivityStatus.Processing, "Processing " + file.FileInfo.Name);
+                controller.Status.ActivityStatusMessage = Description + ": processing " + file.FileInfo.Name;
+                logger.Information("Processing file {file}");
+
+                var original = file;
+                string current = path;
+                foreach (var action in Actions)
+                {
+                    if (current == null) break;
+                    if (current != file.FullName)
+                    {
+                        file = new RuleFileInformation(new FileInfo(current), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
+                    }
+                    try
+                    {
+                        current = action.Run(file, logger);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex, "Action {action} failed: {error}", action.GetType().Name, ex.Message);
+                        Status.SetActivity(RuleActivityStatus.Error, "Action " + action.GetType().Name + " failed: " + ex.Message);
+                        break;
+                    }
+                }
+
+                if (checkState)
+                {
+                    State.AddFile(original);
+                    Status.Reload();
+                }
+                Status.SetAction("Processed " + original.FileInfo.Name);
+                controller.Status.ActionStatusMessage = Description + ": processed " + original.FileInfo.Name;
+                FileProcessed?.Invoke(this, new FileProcessEventArgs(path));
+            }
+            catch (IOException)
+            {
+                // The file was removed before it could be read.
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Could not process file {file}: {error}", path, ex.Message);
+                Status.SetActivity(RuleActivityStatus.Error, ex.Message);
+            }
+        }
+
+        private class QueuedFile
+        {
+            public string Path;
+            public WatchDirectory WatchDirectory;
+        }
+    }
+}
