@@ -1,6 +1,8 @@
 using FileJugglerCore;
 using FileJugglerCore.Conditions;
 using FileJugglerCore.FileSystem;
+using FileJugglerCore.Monitor;
+using FileJugglerCore.Variables;
 using System.Collections.Generic;
 using System.IO;
 
@@ -47,9 +49,10 @@ namespace FileJuggler.DefaultRules
 
                 foreach (var word in matchingWords)
                 {
-                    allCondition.Conditions.Add(new FileName()
+                    allCondition.Conditions.Add(new TextVariableCondition()
                     {
-                        Expression = word,
+                        VariableId = PredefinedVariables.FileNameId,
+                        SearchText = word,
                         ExpressionType = TextSearchExpressionType.Contains,
 
                     });
@@ -63,8 +66,9 @@ namespace FileJuggler.DefaultRules
             {
                 ConditionListAll allCondition = new ConditionListAll();
 
-                FileExtension feCondition = new FileExtension();
-                feCondition.Expression = Path.GetExtension(files[0]);
+                TextVariableCondition feCondition = new TextVariableCondition();
+                feCondition.VariableId = PredefinedVariables.FileExtensionId;
+                feCondition.SearchText = Path.GetExtension(files[0]).TrimStart('.');
                 feCondition.ExpressionType = TextSearchExpressionType.Equals;
 
                 allCondition.Conditions.Add(feCondition);
@@ -74,11 +78,12 @@ namespace FileJuggler.DefaultRules
 
             if (CanCreateExactFileTypeMatch())
             {
-                FileTypes fileType = FileType.GetFileType(Path.GetExtension(matchFiles[0]));
+                FileTypes fileType = FileTypeMapping.GetFileType(Path.GetExtension(matchFiles[0]));
 
                 ConditionListAll allCondition = new ConditionListAll();
 
-                FileType fileTypeCondition = new FileType();
+                FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
+                fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
                 fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
                 fileTypeCondition.FileTypeSelected = fileType;
 
@@ -223,10 +228,10 @@ namespace FileJuggler.DefaultRules
 
         private bool CanCreateExactFileTypeMatch()
         {
-            var matchFileType = FileType.GetFileType(Path.GetExtension(matchFiles[0]));
+            var matchFileType = FileTypeMapping.GetFileType(Path.GetExtension(matchFiles[0]));
             foreach (string file in matchFiles)
             {
-                if (FileType.GetFileType(Path.GetExtension(file)) != matchFileType)
+                if (FileTypeMapping.GetFileType(Path.GetExtension(file)) != matchFileType)
                 {
                     return false;
                 }
@@ -240,7 +245,7 @@ namespace FileJuggler.DefaultRules
             {
                 foreach (string file in dontMatchFiles)
                 {
-                    if (FileType.GetFileType(Path.GetExtension(file)) == matchFileType)
+                    if (FileTypeMapping.GetFileType(Path.GetExtension(file)) == matchFileType)
                     {
                         return false;
                     }

@@ -2,6 +2,8 @@ using FileJugglerCore;
 using FileJugglerCore.Actions;
 using FileJugglerCore.Conditions;
 using FileJugglerCore.FileSystem;
+using FileJugglerCore.Monitor;
+using FileJugglerCore.Variables;
 using Microsoft.WindowsAPICodePack.Shell;
 using System;
 using System.Collections.Generic;
@@ -24,7 +26,8 @@ namespace FileJuggler.DefaultRules
 
             ConditionListAll allCondition = new ConditionListAll();
 
-            FileType fileTypeCondition = new FileType();
+            FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
+            fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
             fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
             fileTypeCondition.FileTypeSelected = FileTypes.Audio;
 
@@ -55,7 +58,8 @@ namespace FileJuggler.DefaultRules
 
             ConditionListAll allCondition = new ConditionListAll();
 
-            FileType fileTypeCondition = new FileType();
+            FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
+            fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
             fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
             fileTypeCondition.FileTypeSelected = FileTypes.Image;
 
@@ -80,7 +84,8 @@ namespace FileJuggler.DefaultRules
 
             ConditionListAll allCondition = new ConditionListAll();
 
-            FileType fileTypeCondition = new FileType();
+            FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
+            fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
             fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
             fileTypeCondition.FileTypeSelected = FileTypes.Compressed;
 
@@ -89,7 +94,7 @@ namespace FileJuggler.DefaultRules
 
             rule.Actions.Add(new Extract());
 
-            rule.Actions.Add(new SendToRecycleBin());
+            rule.Actions.Add(new DeleteFile());
 
             return rule;
         }
@@ -104,7 +109,6 @@ namespace FileJuggler.DefaultRules
             rule.WatchDirectories.Add(new WatchDirectory() { Path = KnownFolders.Downloads.Path });
 
             ConditionListAll allCondition = new ConditionListAll();
-            allCondition.Conditions.Add(new FileDateCreated() { FileDateInterval = FileDateIntervalEnum.CurrentWeek, Number = 12 });
             rule.Condition = allCondition;
 
 
@@ -123,18 +127,17 @@ namespace FileJuggler.DefaultRules
             rule.WatchDirectories.Add(new WatchDirectory() { Path = KnownFolders.Desktop.Path });
 
             ConditionListAll allCondition = new ConditionListAll();
-            allCondition.Conditions.Add(new FileDateAccessed() { FileDateInterval = FileDateIntervalEnum.BeforeCurrentMonth, Number = 2 });
 
             ConditionListAny anyLnkUrl = new ConditionListAny();
-            anyLnkUrl.Conditions.Add(new FileExtension() { ExpressionType = TextSearchExpressionType.Equals, Expression = "lnk" });
-            anyLnkUrl.Conditions.Add(new FileExtension() { ExpressionType = TextSearchExpressionType.Equals, Expression = "url" });
+            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Equals, SearchText = "lnk" });
+            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Equals, SearchText = "url" });
 
             allCondition.Conditions.Add(anyLnkUrl);
             rule.Condition = allCondition;
 
 
 
-            rule.Actions.Add(new SendToRecycleBin());
+            rule.Actions.Add(new DeleteFile());
 
             return rule;
         }
@@ -149,11 +152,10 @@ namespace FileJuggler.DefaultRules
             rule.WatchDirectories.Add(new WatchDirectory() { Path = KnownFolders.Downloads.Path });
 
             ConditionListAll allCondition = new ConditionListAll();
-            allCondition.Conditions.Add(new FileDateCreated() { FileDateInterval = FileDateIntervalEnum.BeforeCurrentMonth, Number = 2 });
             rule.Condition = allCondition;
 
 
-            rule.Actions.Add(new SendToRecycleBin());
+            rule.Actions.Add(new DeleteFile());
 
             return rule;
         }
@@ -197,7 +199,6 @@ namespace FileJuggler.DefaultRules
             rule.Description = "Delete files from Recycle bin when they are older than 2 weeks.";
 
             ConditionListAll cond = new ConditionListAll();
-            cond.Conditions.Add(new FileDateModified() { FileDateInterval = FileDateIntervalEnum.BeforeCurrentMonth, Number = 2 });
             rule.Condition = cond;
 
             return rule;
@@ -213,7 +214,6 @@ namespace FileJuggler.DefaultRules
             rule.WatchDirectories.Add(new WatchDirectory() { Path = KnownFolders.Desktop.Path });
 
             ConditionListAll allCondition = new ConditionListAll();
-            allCondition.Conditions.Add(new FileDateAccessed() { FileDateInterval = FileDateIntervalEnum.PreviousWeek, Number = 5 });
             rule.Condition = allCondition;
 
             rule.Actions.Add(new MoveFile() { TargetDirectory = Path.Combine(KnownFolders.Desktop.Path, "Desktop Archive") });
@@ -234,7 +234,7 @@ namespace FileJuggler.DefaultRules
             {
                 if (!file.Attributes.HasFlag(FileAttributes.Hidden) && !file.Attributes.HasFlag(FileAttributes.System))
                 {
-                    var fileType = FileType.GetFileType(file.Extension);
+                    var fileType = FileTypeMapping.GetFileType(file.Extension);
                     if (fileType == FileTypes.Unknown)
                     {
                         files.Add(Path.GetFileNameWithoutExtension(file.FullName).ToLower());
@@ -376,9 +376,10 @@ namespace FileJuggler.DefaultRules
                     ConditionListAll allCondition = new ConditionListAll();
                     foreach (string segment in segmentsInAll)
                     {
-                        allCondition.Conditions.Add(new FileName()
+                        allCondition.Conditions.Add(new TextVariableCondition()
                         {
-                            Expression = segment,
+                            VariableId = PredefinedVariables.FileNameId,
+                            SearchText = segment,
                             ExpressionType = TextSearchExpressionType.Contains,
 
                         });
