@@ -2,7 +2,7 @@
  * Starts the program: it loads the configuration and the controller, the licence state and the
  * registered classes, puts the icon in the tray, opens the main window (left hidden when started
  * with the "minimized" argument), runs any command the Explorer shell extension left, checks for
- * updates and starts the rules. Closing the main window only hides it while rules run, so the
+ * updates and starts the rules. Notify-me actions show their message as a tray balloon. Closing the main window only hides it while rules run, so the
  * program ends explicitly: from the tray icon's Close item, or when the main window really closes.
  */
 using System.Linq;
@@ -10,6 +10,7 @@ using System.Windows;
 using FileJuggler.RegisteredClasses;
 using FileJuggler.Updates;
 using FileJugglerCore;
+using FileJugglerCore.Actions;
 using MouseButtons = System.Windows.Forms.MouseButtons;
 
 namespace FileJuggler
@@ -52,6 +53,8 @@ namespace FileJuggler
                 }
             };
             NotificationIcon.CloseClick += (sender, args) => ShutDown();
+            NotifyMe.Notification += (sender, args) =>
+                Dispatcher.BeginInvoke(new System.Action(() => NotificationIcon.ShowInfo(args.Title, args.Message)));
 
             Incentives = new SalesIncentives(Controller, NotificationIcon, License);
             Incentives.Startup();
