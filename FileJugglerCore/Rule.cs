@@ -113,7 +113,9 @@ namespace FileJugglerCore
             {
                 foreach (var file in list)
                 {
-                    ProcessFile(file, null, false);
+                    var watchDirectory = WatchDirectories.FirstOrDefault(w => !string.IsNullOrEmpty(w.Path)
+                        && Path.GetFullPath(file).StartsWith(Path.GetFullPath(w.Path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
+                    ProcessFile(file, watchDirectory?.Path, false);
                 }
             });
         }
