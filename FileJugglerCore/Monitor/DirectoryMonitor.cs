@@ -40,7 +40,7 @@ namespace FileJugglerCore.Monitor
                 watcher = new FileSystemWatcher(watchDirectory.Path)
                 {
                     IncludeSubdirectories = watchDirectory.WatchSubDirs,
-                    NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.Size,
+                    NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.Size,
                 };
                 watcher.Created += (s, e) => Found(e.FullPath);
                 watcher.Changed += (s, e) => Found(e.FullPath);
@@ -54,25 +54,32 @@ namespace FileJugglerCore.Monitor
             ThreadPool.QueueUserWorkItem(_ => Scan());
         }
 
+        /// <summary>A new or changed file, or a folder that appeared below the watched one (its files are listed).</summary>
         private void Found(string path)
         {
             if (File.Exists(path)) fileFound(path);
+            else if (watchDirectory.WatchSubDirs && Directory.Exists(path)) Scan(path);
         }
 
         private void Scan()
         {
+            Scan(watchDirectory.Path);
+        }
+
+        private void Scan(string folder)
+        {
             try
             {
-                if (!Directory.Exists(watchDirectory.Path)) return;
+                if (!Directory.Exists(folder)) return;
                 var option = watchDirectory.WatchSubDirs ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-                foreach (var file in Directory.EnumerateFiles(watchDirectory.Path, "*", option))
+                foreach (var file in Directory.EnumerateFiles(folder, "*", option))
                 {
                     fileFound(file);
                 }
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
-                logger.Warning("Could not read folder {folder}: {error}", watchDirectory.Path, ex.Message);
+                logger.Warning("Could not read folder {folder}: {error}", folder, ex.Message);
             }
         }
 
