@@ -25,7 +25,7 @@ namespace FileJugglerCore
         private List<DirectoryMonitor> monitors;
         private BlockingCollection<QueuedFile> queue;
         private ConcurrentDictionary<string, bool> queued;
-        private Task worker;
+        private CancellationTokenSource stopping;
 
         public Guid RuleId { get; set; } = Guid.NewGuid();
         public bool Enabled { get; set; }
@@ -63,7 +63,7 @@ namespace FileJugglerCore
             clone.status = null;
             clone.monitors = null;
             clone.queue = null;
-            clone.worker = null;
+            clone.stopping = null;
             clone.WatchDirectories = WatchDirectories.Select(w => w.Clone()).ToList();
             clone.Condition = (Condition)Condition?.Clone();
             clone.Actions = Actions.Select(a => (Action)a.Clone()).ToList();
@@ -126,8 +126,10 @@ namespace FileJugglerCore
             Stop();
             queue = new BlockingCollection<QueuedFile>();
             queued = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+            stopping = new CancellationTokenSource();
             var currentQueue = queue;
-            worker = Task.Factory.StartNew(() => ProcessQueue(currentQueue), TaskCreationOptions.LongRunning);
+            var token = stopping.Token;
+            Task.Factory.StartNew(() => ProcessQueue(currentQueue, token), TaskCreationOptions.LongRunning);
             monitors = WatchDirectories.Where(w => !string.IsNullOrEmpty(w.Path))
                 .Select(w => new DirectoryMonitor(w, path => Enqueue(currentQueue, path, w), Logger)).ToList();
             foreach (var monitor in monitors) monitor.Start();
@@ -135,13 +137,14 @@ namespace FileJugglerCore
             Logger.Debug("Rule {description} started", Description);
         }
 
+        /// <summary>Stops watching; a file being processed is finished, queued files are dropped.</summary>
         internal void Stop()
         {
             if (monitors == null) return;
             foreach (var monitor in monitors) monitor.Dispose();
             monitors = null;
+            stopping.Cancel();
             queue.CompleteAdding();
-            worker.Wait(TimeSpan.FromSeconds(30));
             Status.SetActivity(RuleActivityStatus.Stopped, "Stopped");
         }
 
@@ -160,14 +163,21 @@ namespace FileJugglerCore
             }
         }
 
-        private void ProcessQueue(BlockingCollection<QueuedFile> source)
+        private void ProcessQueue(BlockingCollection<QueuedFile> source, CancellationToken token)
         {
-            foreach (var file in source.GetConsumingEnumerable())
+            try
             {
-                queued.TryRemove(file.Path, out _);
-                if (!WaitUntilReadable(file.Path)) continue;
-                ProcessFile(file.Path, file.WatchDirectory.Path, true);
-                if (source.Count == 0) Status.SetActivity(RuleActivityStatus.Waiting, "Waiting for files");
+                foreach (var file in source.GetConsumingEnumerable(token))
+                {
+                    queued.TryRemove(file.Path, out _);
+                    if (!WaitUntilReadable(file.Path)) continue;
+                    ProcessFile(file.Path, file.WatchDirectory.Path, true);
+                    if (source.Count == 0 && !token.IsCancellationRequested) Status.SetActivity(RuleActivityStatus.Waiting, "Waiting for files");
+                }
+            }
+            catch (OperationCanceledException)
+            {
+                // The rule was stopped.
             }
         }
 

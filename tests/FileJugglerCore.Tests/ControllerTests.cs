@@ -153,15 +153,15 @@ namespace FileJugglerCore.Tests
         }
 
         [Fact]
-        public void LogEntriesAreFoundByTextAndRuleAndPurged()
+        public async System.Threading.Tasks.Task LogEntriesAreFoundByTextAndRuleAndPurged()
         {
             var rule = MakeRule(NameContains(""), new WriteMessageToLog { Message = "Hello " + Token(PredefinedVariables.FileNameId) });
             rule.Description = "Greeter";
             var other = MakeRule(NameContains(""), new WriteMessageToLog { Message = "Bye" });
             other.Description = "Leaver";
             Controller.SaveConfiguration();
-            rule.RunOnce(new[] { MakeFile("world.txt") }).Wait();
-            other.RunOnce(new[] { MakeFile("moon.txt") }).Wait();
+            await rule.RunOnce(new[] { MakeFile("world.txt") });
+            await other.RunOnce(new[] { MakeFile("moon.txt") });
             var descriptions = Controller.RuleDescriptions.GetRuleDescriptions();
 
             var byText = new LiteDbLogQuery(new LiteDbLogQueryFilter { Message = "hello WORLD" }, 100, descriptions);
