@@ -115,8 +115,12 @@ namespace FileJugglerCore
                 rule.Start();
                 count++;
             }
-            Status.ActivityStatusMessage = count == 1 ? "1 rule is running" : count + " rules are running";
+            RunningMessage = count == 1 ? "1 rule is running" : count + " rules are running";
+            Status.ActivityStatusMessage = RunningMessage;
         }
+
+        /// <summary>The status text while the rules wait for files.</summary>
+        internal string RunningMessage { get; private set; }
 
         private void SetControllerOnRules()
         {

@@ -172,7 +172,11 @@ namespace FileJugglerCore
                     queued.TryRemove(file.Path, out _);
                     if (!WaitUntilReadable(file.Path)) continue;
                     ProcessFile(file.Path, file.WatchDirectory.Path, true);
-                    if (source.Count == 0 && !token.IsCancellationRequested) Status.SetActivity(RuleActivityStatus.Waiting, "Waiting for files");
+                    if (source.Count == 0 && !token.IsCancellationRequested)
+                    {
+                        Status.SetActivity(RuleActivityStatus.Waiting, "Waiting for files");
+                        controller.Status.ActivityStatusMessage = controller.RunningMessage;
+                    }
                 }
             }
             catch (OperationCanceledException)
