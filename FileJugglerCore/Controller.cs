@@ -78,6 +78,9 @@ namespace FileJugglerCore
         public IRuleDescriptionsEnumerator RuleDescriptions => ruleDescriptions;
         public LiteDbControllerState ControllerState { get; }
 
+        /// <summary>The Evernote auth token saved by LiteDbEvernoteState.SaveAuthToken; null when none is saved.</summary>
+        public static string EvernoteAuthToken => new LiteDbEvernoteState(LiteDbDatabase.Current).AuthToken;
+
         /// <summary>Raised after SaveConfiguration, possibly off the UI thread.</summary>
         public event EventHandler ConfigurationSaved;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using FileJugglerCore.Actions;
+using FileJugglerCore.Actions.Evernote;
 using FileJugglerCore.Conditions;
 
 namespace FileJugglerCore
@@ -37,6 +38,7 @@ namespace FileJugglerCore
                 new RegisteredClass(typeof(RunCommand), "Run command", "Other", 9),
                 new RegisteredClass(typeof(NotifyMe), "Notify me", "Other", 10),
                 new RegisteredClass(typeof(WriteMessageToLog), "Write message to log", "Other", 11),
+                new RegisteredClass(typeof(CreateEvernote), "Create Evernote note", "Other", 12),
             });
         }
 

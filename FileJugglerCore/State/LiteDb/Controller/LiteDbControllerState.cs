@@ -15,6 +15,7 @@ namespace FileJugglerCore.State.LiteDb.Controller
             Updates = new LiteDbUpdatesState(database);
             Incentives = new LiteDbIncentivesState(database);
             LogSettings = new LiteDbLogSettingsState(database);
+            Evernote = new LiteDbEvernoteState(database);
         }
 
         public LiteDatabase Database { get; }
@@ -22,6 +23,7 @@ namespace FileJugglerCore.State.LiteDb.Controller
         public LiteDbUpdatesState Updates { get; }
         public LiteDbIncentivesState Incentives { get; }
         public LiteDbLogSettingsState LogSettings { get; }
+        public LiteDbEvernoteState Evernote { get; }
     }
 
     public class LiteDbMessagesState : LiteDbState
