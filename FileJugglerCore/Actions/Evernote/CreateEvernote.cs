@@ -23,8 +23,8 @@ namespace FileJugglerCore.Actions.Evernote
                 throw new InvalidOperationException("File Juggler is not authorized to create Evernote notes: sign in to Evernote in the action's settings");
             }
             var tags = (Tags ?? "").Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).ToList();
-            string note = new NoteStore(EvernoteConfiguration.NoteStoreFolder).CreateNote(authToken, file.FileInfo.Name, tags, NotebookGuid, file.FullName);
-            logger.Information("Created Evernote note {note} from {file} with tags {tags}", note, file.FullName, string.Join(", ", tags));
+            new NoteStore(EvernoteConfiguration.NoteStoreFolder).CreateNote(authToken, file.FileInfo.Name, tags, NotebookGuid, file.FullName);
+            logger.Information("Created Evernote note {title} with tags {tags}", file.FileInfo.Name, string.Join(", ", tags));
             return file.FullName;
         }
     }
