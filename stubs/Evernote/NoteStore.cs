@@ -14,7 +14,7 @@ namespace Evernote
     {
         public string Guid { get; set; }
         public string Name { get; set; }
-        public bool DefaultNotebook { get; set; }
+        public bool Default { get; set; }
     }
 
     public class NoteStore
@@ -50,9 +50,9 @@ namespace Evernote
         public Notebook CreateNotebook(string authToken, string name)
         {
             Validate(authToken);
-            var notebook = new Notebook { Guid = System.Guid.NewGuid().ToString(), Name = name, DefaultNotebook = !ReadNotebooks().Any() };
+            var notebook = new Notebook { Guid = System.Guid.NewGuid().ToString(), Name = name, Default = !ReadNotebooks().Any() };
             Directory.CreateDirectory(Path.Combine(folder, notebook.Guid));
-            Write(Path.Combine(folder, notebook.Guid, "notebook.txt"), "Notebook", ("Name", name), ("Default", notebook.DefaultNotebook.ToString()));
+            Write(Path.Combine(folder, notebook.Guid, "notebook.txt"), "Notebook", ("Name", name), ("Default", notebook.Default.ToString()));
             return notebook;
         }
 
@@ -67,7 +67,7 @@ namespace Evernote
         public string CreateNote(string authToken, string title, IEnumerable<string> tags, string notebookGuid, string attachedFile)
         {
             Validate(authToken);
-            var notebook = ReadNotebooks().FirstOrDefault(n => notebookGuid == null ? n.DefaultNotebook : n.Guid == notebookGuid)
+            var notebook = ReadNotebooks().FirstOrDefault(n => notebookGuid == null ? n.Default : n.Guid == notebookGuid)
                 ?? throw new ArgumentException("There is no notebook " + (notebookGuid ?? "marked as default"));
             var noteGuid = System.Guid.NewGuid().ToString();
             var resourceFolder = Path.Combine(folder, notebook.Guid, noteGuid);
@@ -100,7 +100,7 @@ namespace Evernote
                 {
                     Guid = Path.GetFileName(Path.GetDirectoryName(notebookFile)),
                     Name = values["Name"],
-                    DefaultNotebook = values["Default"] == bool.TrueString
+                    Default = values["Default"] == bool.TrueString
                 };
             }
         }

@@ -13,7 +13,7 @@ namespace FileJugglerCore.Actions.Evernote
             try
             {
                 Notebooks = new NoteStore(EvernoteConfiguration.NoteStoreFolder).ListNotebooks(authToken)
-                    .Select(n => new NotebookIdentifier { Guid = n.Guid, Name = n.Name, Default = n.DefaultNotebook }).ToList();
+                    .Select(n => new NotebookIdentifier { Guid = n.Guid, Name = n.Name, Default = n.Default }).ToList();
             }
             catch (Exception)
             {
