@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using FileJugglerCore.Variables.Computer;
 using FileJugglerCore.Variables.CustomDateAndTime;
 using FileJugglerCore.Variables.Dates;
+using FileJugglerCore.Variables.FileContents;
 using FileJugglerCore.Variables.FileNameAndPath;
 using FileJugglerCore.Variables.FileProperties;
 
@@ -35,6 +36,12 @@ namespace FileJugglerCore.Variables
                 Make(new CreatedCustomDateVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000021"), "Created date", "Custom dates", 3, 1, VariableType.UserCreatable, false),
                 Make(new ModifiedCustomDateVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000022"), "Modified date", "Custom dates", 3, 2, VariableType.UserCreatable, false),
                 Make(new AccessedCustomDateVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000023"), "Accessed date", "Custom dates", 3, 3, VariableType.UserCreatable, false),
+
+                Make(new FileContentsRegexVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000041"), "Regular expression", "File contents", 4, 1, VariableType.UserCreatable, false),
+                Make(new FileContentsWordlistVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000042"), "Word list", "File contents", 4, 2, VariableType.UserCreatable, false),
+                Make(new FileContentsDictionaryVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000043"), "Dictionary", "File contents", 4, 3, VariableType.UserCreatable, false),
+                Make(new FileContentsPatternVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000044"), "Pattern", "File contents", 4, 4, VariableType.UserCreatable, false),
+                Make(new FileContentsDateVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000045"), "Date", "File contents", 4, 5, VariableType.UserCreatable, false),
 
                 Make(new ComputerNameVariable(), new Guid("6f1c2a01-0000-4000-8000-000000000031"), "Computer name", "Computer", 9, 1, VariableType.ComputerName, false),
             };

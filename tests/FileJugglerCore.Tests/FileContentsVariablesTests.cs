@@ -8,6 +8,8 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using FileJugglerCore;
+using FileJugglerCore.Actions;
+using FileJugglerCore.Conditions;
 using FileJugglerCore.FileContentReading;
 using FileJugglerCore.Variables;
 using FileJugglerCore.Variables.FileContents;
@@ -41,7 +43,7 @@ namespace FileJugglerCore.Tests
 
         private FileInfo MakeFile(string extension, string[] lines)
         {
-            string path = Path.Combine(folder.FullName, "file." + extension);
+            string path = Path.Combine(folder.FullName, Guid.NewGuid() + "." + extension);
             switch (extension)
             {
                 case "pdf":
@@ -73,7 +75,7 @@ namespace FileJugglerCore.Tests
 
         private static string ValueFor(Variable variable, FileInfo file)
         {
-            return variable.GetValue(new RuleFileInformation(file, new VariableUsage[0], TestLogger.Instance), TestLogger.Instance);
+            return variable.GetValue(new RuleFileInformation(file, null, null), null);
         }
 
         private static IEnumerable<(Variable Variable, string Expected)> AllFive()
@@ -83,6 +85,49 @@ namespace FileJugglerCore.Tests
             yield return (new FileContentsDictionaryVariable { Dictionary = { new VariableDictionaryItem { Find = "Globex", Return = "G" }, new VariableDictionaryItem { Find = "acme", Return = "Acme Inc" } } }, "Acme Inc");
             yield return (new FileContentsPatternVariable { Match = new List<string> { Regex.Escape("Customer: "), @"\w+" } }, "Customer: ACME");
             yield return (new FileContentsDateVariable { FormatPattern = new List<string> { "dd", Regex.Escape("."), "MM", Regex.Escape("."), "yyyy" } }, "03.11.2024");
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task UserVariableFromTemplateIsSearchVariableAndActionText()
+        {
+            Environment.SetEnvironmentVariable(CoreConfig.ConfigurationPathVariable, Path.Combine(folder.FullName, "config"));
+            var controller = new Controller();
+
+            // As the variable editor makes a variable from a template
+            var template = controller.Variables.OfType<FileContentsRegexVariable>().Single(v => v.Type == VariableType.UserCreatable);
+            var variable = (FileContentsRegexVariable)template.Clone();
+            variable.Id = Guid.NewGuid();
+            variable.Type = VariableType.User;
+            variable.Title = "Invoice number";
+            variable.RegularExpression = @"Invoice no\. (\d+)";
+            variable.CaptureGroupUsage = RegexCaptureGroupUsage.FirstCaptureGroup;
+            controller.Variables.Add(variable);
+            Assert.Null(template.RegularExpression);
+
+            // Files whose name holds the invoice number found in their contents are renamed by it
+            var rule = new Rule();
+            rule.SetNewRuleDefaults();
+            ((ConditionList)rule.Condition).Conditions.Add(new TextVariableCondition
+            {
+                VariableId = PredefinedVariables.FileNameId,
+                ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
+                SearchType = TextSearchType.VariableValue,
+                SearchVariableId = variable.Id
+            });
+            rule.Actions.Add(new RenameFile { To = "Invoice |" + variable.Id + "|" });
+            controller.RuleItems.Add(rule);
+            controller.SaveConfiguration();
+
+            FileInfo file = MakeFile("pdf", Lines);
+            string matching = Path.Combine(folder.FullName, "scan 4711.pdf");
+            string other = Path.Combine(folder.FullName, "scan 9999.pdf");
+            file.CopyTo(matching);
+            file.MoveTo(other);
+
+            await new Controller().Rules.Single().RunOnce(new[] { matching, other });
+
+            Assert.True(File.Exists(Path.Combine(folder.FullName, "Invoice 4711.pdf")));
+            Assert.True(File.Exists(other));
         }
 
         [Theory]
@@ -156,7 +201,7 @@ namespace FileJugglerCore.Tests
         [Theory]
         [InlineData("ymd", "2024-12-01")]
         [InlineData("dmy", "03.11.2024")]
-        [InlineData("mdy", null)]
+        [InlineData("myd", null)]
         public void DateWithoutPatternIsFoundInTheInputDateOrder(string order, string expected)
         {
             var variable = new FileContentsDateVariable { InputDateOrder = order };

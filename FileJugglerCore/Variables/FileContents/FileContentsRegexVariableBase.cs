@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using FileJugglerCore.Conditions;
 using FileJugglerCore.FileContentReading;
 using FileJugglerCore.Log;
 using LiteDB;
@@ -14,6 +16,8 @@ namespace FileJugglerCore.Variables.FileContents
     public abstract class FileContentsRegexVariableBase : Variable
     {
         public ContentOccurrence Occurrence { get; set; }
+
+        public override Type ConditionType => typeof(TextVariableCondition);
 
         /// <summary>
         /// Position of the value found by the last ExtractFromText, null when nothing was found.
@@ -30,7 +34,7 @@ namespace FileJugglerCore.Variables.FileContents
             }
             catch (FileContentReaderException exception)
             {
-                logger.Warning("{message}", exception.Message);
+                logger?.Warning("Could not read the contents of {file}: {error}", fileInformation.FullName, exception.Message);
                 text = null;
             }
 
@@ -100,7 +104,7 @@ namespace FileJugglerCore.Variables.FileContents
             {
                 return new Regex(pattern, options);
             }
-            catch (System.ArgumentException)
+            catch (ArgumentException)
             {
                 return null;
             }
@@ -123,7 +127,7 @@ namespace FileJugglerCore.Variables.FileContents
         {
             for (int i = 0; i < texts.Count; i++)
             {
-                if (texts[i] != null && string.Equals(texts[i].Trim(), matchedText, System.StringComparison.CurrentCultureIgnoreCase))
+                if (texts[i] != null && string.Equals(texts[i].Trim(), matchedText, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return i;
                 }
