@@ -145,7 +145,6 @@ namespace FileJugglerCore.Tests
                 Assert.Equal(expected, variable.Content);
 
                 Assert.Equal("", ValueFor(variable, empty));
-                Assert.Null(((FileContentsRegexVariableBase)variable).PreviewPosition);
             }
         }
 
@@ -192,6 +191,8 @@ namespace FileJugglerCore.Tests
 
             Assert.NotNull(variable.SyntaxError);
             Assert.Equal("", ValueFor(variable, MakeFile("txt", Lines)));
+            variable.ExtractFromText(Lines[0]);
+            Assert.Null(variable.Content);
             Assert.Null(variable.PreviewPosition);
 
             variable.RegularExpression = @"Invoice (\d+)";

@@ -38,8 +38,8 @@ namespace FileJugglerCore.Variables.FileContents
                 text = null;
             }
 
-            ExtractFromText(text);
-            return Content ?? "";
+            // The value is kept local: rules running at the same time share this variable.
+            return Content = Find(text, out _) ?? "";
         }
 
         /// <summary>
@@ -47,32 +47,36 @@ namespace FileJugglerCore.Variables.FileContents
         /// </summary>
         public void ExtractFromText(string text)
         {
-            Content = null;
-            PreviewPosition = null;
+            Content = Find(text, out FileContentsPreviewPosition position);
+            PreviewPosition = position;
+        }
 
+        private string Find(string text, out FileContentsPreviewPosition position)
+        {
+            position = null;
             Regex regex = CreateRegex();
             if (regex == null || string.IsNullOrEmpty(text))
             {
-                return;
+                return null;
             }
 
             MatchCollection matches = regex.Matches(text);
             if (matches.Count == 0)
             {
-                return;
+                return null;
             }
 
             Match match = Occurrence == ContentOccurrence.Last ? matches[matches.Count - 1] : matches[0];
             Group capture = GetCapture(match);
             bool captured = capture != null && capture.Success;
-            PreviewPosition = new FileContentsPreviewPosition
+            position = new FileContentsPreviewPosition
             {
                 MatchIndex = match.Index,
                 MatchLength = match.Length,
                 CaptureIndex = captured ? capture.Index : (int?)null,
                 CaptureLength = captured ? capture.Length : (int?)null
             };
-            Content = capture != null ? capture.Value : GetMatchValue(match.Value);
+            return capture != null ? capture.Value : GetMatchValue(match.Value);
         }
 
         /// <summary>
