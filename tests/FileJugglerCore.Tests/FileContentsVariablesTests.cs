@@ -20,7 +20,7 @@ using Xunit;
 
 namespace FileJugglerCore.Tests
 {
-    public class FileContentsVariablesTests : IDisposable
+    public class FileContentsVariablesTests : EngineTestBase
     {
         private static readonly string[] Lines =
         {
@@ -29,21 +29,14 @@ namespace FileJugglerCore.Tests
             "Invoice no. 4712 due 2024-12-01"
         };
 
-        private readonly DirectoryInfo folder = Directory.CreateTempSubdirectory("fj-contents");
-
         public FileContentsVariablesTests()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
-        public void Dispose()
+        private FileInfo MakeDocument(string extension, string[] lines)
         {
-            folder.Delete(true);
-        }
-
-        private FileInfo MakeFile(string extension, string[] lines)
-        {
-            string path = Path.Combine(folder.FullName, Guid.NewGuid() + "." + extension);
+            string path = Path.Combine(Watched, Guid.NewGuid() + "." + extension);
             switch (extension)
             {
                 case "pdf":
@@ -90,43 +83,38 @@ namespace FileJugglerCore.Tests
         [Fact]
         public async System.Threading.Tasks.Task UserVariableFromTemplateIsSearchVariableAndActionText()
         {
-            Environment.SetEnvironmentVariable(CoreConfig.ConfigurationPathVariable, Path.Combine(folder.FullName, "config"));
-            var controller = new Controller();
-
             // As the variable editor makes a variable from a template
-            var template = controller.Variables.OfType<FileContentsRegexVariable>().Single(v => v.Type == VariableType.UserCreatable);
+            var template = Controller.Variables.OfType<FileContentsRegexVariable>().Single(v => v.Type == VariableType.UserCreatable);
             var variable = (FileContentsRegexVariable)template.Clone();
             variable.Id = Guid.NewGuid();
             variable.Type = VariableType.User;
             variable.Title = "Invoice number";
             variable.RegularExpression = @"Invoice no\. (\d+)";
             variable.CaptureGroupUsage = RegexCaptureGroupUsage.FirstCaptureGroup;
-            controller.Variables.Add(variable);
+            Controller.Variables.Add(variable);
             Assert.Null(template.RegularExpression);
 
             // Files whose name holds the invoice number found in their contents are renamed by it
-            var rule = new Rule();
-            rule.SetNewRuleDefaults();
-            ((ConditionList)rule.Condition).Conditions.Add(new TextVariableCondition
-            {
-                VariableId = PredefinedVariables.FileNameId,
-                ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
-                SearchType = TextSearchType.VariableValue,
-                SearchVariableId = variable.Id
-            });
-            rule.Actions.Add(new RenameFile { To = "Invoice |" + variable.Id + "|" });
-            controller.RuleItems.Add(rule);
-            controller.SaveConfiguration();
+            MakeRule(
+                new TextVariableCondition
+                {
+                    VariableId = PredefinedVariables.FileNameId,
+                    ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
+                    SearchType = TextSearchType.VariableValue,
+                    SearchVariableId = variable.Id
+                },
+                new RenameFile { To = "Invoice " + Token(variable.Id) });
+            Controller.SaveConfiguration();
 
-            FileInfo file = MakeFile("pdf", Lines);
-            string matching = Path.Combine(folder.FullName, "scan 4711.pdf");
-            string other = Path.Combine(folder.FullName, "scan 9999.pdf");
+            FileInfo file = MakeDocument("pdf", Lines);
+            string matching = Path.Combine(Watched, "scan 4711.pdf");
+            string other = Path.Combine(Watched, "scan 9999.pdf");
             file.CopyTo(matching);
             file.MoveTo(other);
 
             await new Controller().Rules.Single().RunOnce(new[] { matching, other });
 
-            Assert.True(File.Exists(Path.Combine(folder.FullName, "Invoice 4711.pdf")));
+            Assert.True(File.Exists(Path.Combine(Watched, "Invoice 4711.pdf")));
             Assert.True(File.Exists(other));
         }
 
@@ -136,8 +124,8 @@ namespace FileJugglerCore.Tests
         [InlineData("docx")]
         public void EachVariableFindsItsValueInTheFile(string extension)
         {
-            FileInfo file = MakeFile(extension, Lines);
-            FileInfo empty = MakeFile(extension, new[] { "Nothing of interest here" });
+            FileInfo file = MakeDocument(extension, Lines);
+            FileInfo empty = MakeDocument(extension, new[] { "Nothing of interest here" });
 
             foreach (var (variable, expected) in AllFive())
             {
@@ -190,7 +178,7 @@ namespace FileJugglerCore.Tests
             var variable = new FileContentsRegexVariable { RegularExpression = @"Invoice (\d+" };
 
             Assert.NotNull(variable.SyntaxError);
-            Assert.Equal("", ValueFor(variable, MakeFile("txt", Lines)));
+            Assert.Equal("", ValueFor(variable, MakeDocument("txt", Lines)));
             variable.ExtractFromText(Lines[0]);
             Assert.Null(variable.Content);
             Assert.Null(variable.PreviewPosition);
@@ -213,7 +201,7 @@ namespace FileJugglerCore.Tests
         [Fact]
         public void UnreadableFileGivesNoValue()
         {
-            FileInfo notPdf = MakeFile("txt", Lines).CopyTo(Path.Combine(folder.FullName, "broken.pdf"));
+            FileInfo notPdf = MakeDocument("txt", Lines).CopyTo(Path.Combine(Watched, "broken.pdf"));
 
             Assert.Throws<FileContentReaderException>(() => new PdfContentReader(notPdf).ReadContent());
             Assert.Equal("", ValueFor(new FileContentsRegexVariable { RegularExpression = "Invoice" }, notPdf));
