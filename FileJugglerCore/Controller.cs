@@ -78,6 +78,9 @@ namespace FileJugglerCore
         public IRuleDescriptionsEnumerator RuleDescriptions => ruleDescriptions;
         public LiteDbControllerState ControllerState { get; }
 
+        /// <summary>The Evernote auth token saved by LiteDbEvernoteState.SaveAuthToken; null when none is saved.</summary>
+        public static string EvernoteAuthToken => new LiteDbEvernoteState(LiteDbDatabase.Current).AuthToken;
+
         /// <summary>Raised after SaveConfiguration, possibly off the UI thread.</summary>
         public event EventHandler ConfigurationSaved;
 
@@ -115,8 +118,12 @@ namespace FileJugglerCore
                 rule.Start();
                 count++;
             }
-            Status.ActivityStatusMessage = count == 1 ? "1 rule is running" : count + " rules are running";
+            RunningMessage = count == 1 ? "1 rule is running" : count + " rules are running";
+            Status.ActivityStatusMessage = RunningMessage;
         }
+
+        /// <summary>The status text while the rules wait for files.</summary>
+        internal string RunningMessage { get; private set; }
 
         private void SetControllerOnRules()
         {

@@ -8,6 +8,8 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using FileJugglerCore;
+using FileJugglerCore.Actions;
+using FileJugglerCore.Conditions;
 using FileJugglerCore.FileContentReading;
 using FileJugglerCore.Variables;
 using FileJugglerCore.Variables.FileContents;
@@ -18,7 +20,7 @@ using Xunit;
 
 namespace FileJugglerCore.Tests
 {
-    public class FileContentsVariablesTests : IDisposable
+    public class FileContentsVariablesTests : EngineTestBase
     {
         private static readonly string[] Lines =
         {
@@ -27,21 +29,14 @@ namespace FileJugglerCore.Tests
             "Invoice no. 4712 due 2024-12-01"
         };
 
-        private readonly DirectoryInfo folder = Directory.CreateTempSubdirectory("fj-contents");
-
         public FileContentsVariablesTests()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
 
-        public void Dispose()
+        private FileInfo MakeDocument(string extension, string[] lines)
         {
-            folder.Delete(true);
-        }
-
-        private FileInfo MakeFile(string extension, string[] lines)
-        {
-            string path = Path.Combine(folder.FullName, "file." + extension);
+            string path = Path.Combine(Watched, Guid.NewGuid() + "." + extension);
             switch (extension)
             {
                 case "pdf":
@@ -73,7 +68,7 @@ namespace FileJugglerCore.Tests
 
         private static string ValueFor(Variable variable, FileInfo file)
         {
-            return variable.GetValue(new RuleFileInformation(file, new VariableUsage[0], TestLogger.Instance), TestLogger.Instance);
+            return variable.GetValue(new RuleFileInformation(file, null, null), null);
         }
 
         private static IEnumerable<(Variable Variable, string Expected)> AllFive()
@@ -85,14 +80,52 @@ namespace FileJugglerCore.Tests
             yield return (new FileContentsDateVariable { FormatPattern = new List<string> { "dd", Regex.Escape("."), "MM", Regex.Escape("."), "yyyy" } }, "03.11.2024");
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task UserVariableFromTemplateIsSearchVariableAndActionText()
+        {
+            // As the variable editor makes a variable from a template
+            var template = Controller.Variables.OfType<FileContentsRegexVariable>().Single(v => v.Type == VariableType.UserCreatable);
+            var variable = (FileContentsRegexVariable)template.Clone();
+            variable.Id = Guid.NewGuid();
+            variable.Type = VariableType.User;
+            variable.Title = "Invoice number";
+            variable.RegularExpression = @"Invoice no\. (\d+)";
+            variable.CaptureGroupUsage = RegexCaptureGroupUsage.FirstCaptureGroup;
+            Controller.Variables.Add(variable);
+            Assert.Null(template.RegularExpression);
+
+            // Files whose name holds the invoice number found in their contents are renamed by it
+            MakeRule(
+                new TextVariableCondition
+                {
+                    VariableId = PredefinedVariables.FileNameId,
+                    ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
+                    SearchType = TextSearchType.VariableValue,
+                    SearchVariableId = variable.Id
+                },
+                new RenameFile { To = "Invoice " + Token(variable.Id) });
+            Controller.SaveConfiguration();
+
+            FileInfo file = MakeDocument("pdf", Lines);
+            string matching = Path.Combine(Watched, "scan 4711.pdf");
+            string other = Path.Combine(Watched, "scan 9999.pdf");
+            file.CopyTo(matching);
+            file.MoveTo(other);
+
+            await new Controller().Rules.Single().RunOnce(new[] { matching, other });
+
+            Assert.True(File.Exists(Path.Combine(Watched, "Invoice 4711.pdf")));
+            Assert.True(File.Exists(other));
+        }
+
         [Theory]
         [InlineData("txt")]
         [InlineData("pdf")]
         [InlineData("docx")]
         public void EachVariableFindsItsValueInTheFile(string extension)
         {
-            FileInfo file = MakeFile(extension, Lines);
-            FileInfo empty = MakeFile(extension, new[] { "Nothing of interest here" });
+            FileInfo file = MakeDocument(extension, Lines);
+            FileInfo empty = MakeDocument(extension, new[] { "Nothing of interest here" });
 
             foreach (var (variable, expected) in AllFive())
             {
@@ -100,7 +133,6 @@ namespace FileJugglerCore.Tests
                 Assert.Equal(expected, variable.Content);
 
                 Assert.Equal("", ValueFor(variable, empty));
-                Assert.Null(((FileContentsRegexVariableBase)variable).PreviewPosition);
             }
         }
 
@@ -146,7 +178,9 @@ namespace FileJugglerCore.Tests
             var variable = new FileContentsRegexVariable { RegularExpression = @"Invoice (\d+" };
 
             Assert.NotNull(variable.SyntaxError);
-            Assert.Equal("", ValueFor(variable, MakeFile("txt", Lines)));
+            Assert.Equal("", ValueFor(variable, MakeDocument("txt", Lines)));
+            variable.ExtractFromText(Lines[0]);
+            Assert.Null(variable.Content);
             Assert.Null(variable.PreviewPosition);
 
             variable.RegularExpression = @"Invoice (\d+)";
@@ -156,7 +190,7 @@ namespace FileJugglerCore.Tests
         [Theory]
         [InlineData("ymd", "2024-12-01")]
         [InlineData("dmy", "03.11.2024")]
-        [InlineData("mdy", null)]
+        [InlineData("myd", null)]
         public void DateWithoutPatternIsFoundInTheInputDateOrder(string order, string expected)
         {
             var variable = new FileContentsDateVariable { InputDateOrder = order };
@@ -167,7 +201,7 @@ namespace FileJugglerCore.Tests
         [Fact]
         public void UnreadableFileGivesNoValue()
         {
-            FileInfo notPdf = MakeFile("txt", Lines).CopyTo(Path.Combine(folder.FullName, "broken.pdf"));
+            FileInfo notPdf = MakeDocument("txt", Lines).CopyTo(Path.Combine(Watched, "broken.pdf"));
 
             Assert.Throws<FileContentReaderException>(() => new PdfContentReader(notPdf).ReadContent());
             Assert.Equal("", ValueFor(new FileContentsRegexVariable { RegularExpression = "Invoice" }, notPdf));

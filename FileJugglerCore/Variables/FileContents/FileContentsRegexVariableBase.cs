@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using FileJugglerCore.Conditions;
 using FileJugglerCore.FileContentReading;
 using FileJugglerCore.Log;
 using LiteDB;
@@ -14,6 +16,8 @@ namespace FileJugglerCore.Variables.FileContents
     public abstract class FileContentsRegexVariableBase : Variable
     {
         public ContentOccurrence Occurrence { get; set; }
+
+        public override Type ConditionType => typeof(TextVariableCondition);
 
         /// <summary>
         /// Position of the value found by the last ExtractFromText, null when nothing was found.
@@ -30,12 +34,12 @@ namespace FileJugglerCore.Variables.FileContents
             }
             catch (FileContentReaderException exception)
             {
-                logger.Warning("{message}", exception.Message);
+                logger?.Warning("Could not read the contents of {file}: {error}", fileInformation.FullName, exception.Message);
                 text = null;
             }
 
-            ExtractFromText(text);
-            return Content ?? "";
+            // The value is kept local: rules running at the same time share this variable.
+            return Content = Find(text, out _) ?? "";
         }
 
         /// <summary>
@@ -43,32 +47,36 @@ namespace FileJugglerCore.Variables.FileContents
         /// </summary>
         public void ExtractFromText(string text)
         {
-            Content = null;
-            PreviewPosition = null;
+            Content = Find(text, out FileContentsPreviewPosition position);
+            PreviewPosition = position;
+        }
 
+        private string Find(string text, out FileContentsPreviewPosition position)
+        {
+            position = null;
             Regex regex = CreateRegex();
             if (regex == null || string.IsNullOrEmpty(text))
             {
-                return;
+                return null;
             }
 
             MatchCollection matches = regex.Matches(text);
             if (matches.Count == 0)
             {
-                return;
+                return null;
             }
 
             Match match = Occurrence == ContentOccurrence.Last ? matches[matches.Count - 1] : matches[0];
             Group capture = GetCapture(match);
             bool captured = capture != null && capture.Success;
-            PreviewPosition = new FileContentsPreviewPosition
+            position = new FileContentsPreviewPosition
             {
                 MatchIndex = match.Index,
                 MatchLength = match.Length,
                 CaptureIndex = captured ? capture.Index : (int?)null,
                 CaptureLength = captured ? capture.Length : (int?)null
             };
-            Content = capture != null ? capture.Value : GetMatchValue(match.Value);
+            return capture != null ? capture.Value : GetMatchValue(match.Value);
         }
 
         /// <summary>
@@ -100,7 +108,7 @@ namespace FileJugglerCore.Variables.FileContents
             {
                 return new Regex(pattern, options);
             }
-            catch (System.ArgumentException)
+            catch (ArgumentException)
             {
                 return null;
             }
@@ -123,7 +131,7 @@ namespace FileJugglerCore.Variables.FileContents
         {
             for (int i = 0; i < texts.Count; i++)
             {
-                if (texts[i] != null && string.Equals(texts[i].Trim(), matchedText, System.StringComparison.CurrentCultureIgnoreCase))
+                if (texts[i] != null && string.Equals(texts[i].Trim(), matchedText, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return i;
                 }
