@@ -35,7 +35,7 @@ namespace FileJugglerCore.Actions
                     subfolder = file.Modified.ToString("yyyy-MM-dd");
                     break;
                 default:
-                    subfolder = FileType.GetFileType(file.FileInfo.Extension).ToString();
+                    subfolder = FileTypeMapping.GetFileType(file.FileInfo.Extension).ToString();
                     break;
             }
             string target = Path.Combine(file.ReplaceVariables(TargetDirectory), subfolder, file.FileInfo.Name);

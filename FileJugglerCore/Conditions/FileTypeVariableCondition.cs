@@ -21,7 +21,7 @@ namespace FileJugglerCore.Conditions
 
         public override ConditionResult Evaluate(RuleFileInformation fileInformation, IFileJugglerLogger logger)
         {
-            bool isType = FileType.GetFileType(fileInformation.FileInfo.Extension) == FileTypeSelected;
+            bool isType = FileTypeMapping.GetFileType(fileInformation.FileInfo.Extension) == FileTypeSelected;
             return new ConditionResult(FileTypeExpression == FileTypeExpressions.TypeIs ? isType : !isType);
         }
     }

@@ -15,11 +15,11 @@ namespace FileJugglerCore.FileSystem
         DiskImage,
     }
 
-    public static class FileType
+    public static class FileTypeMapping
     {
         private static readonly Dictionary<string, FileTypes> Extensions = new Dictionary<string, FileTypes>(StringComparer.OrdinalIgnoreCase);
 
-        static FileType()
+        static FileTypeMapping()
         {
             Add(FileTypes.Audio, "mp3 wav wma aac m4a flac ogg oga opus aif aiff mid midi ape alac");
             Add(FileTypes.Compressed, "zip rar 7z gz tgz tar bz2 tbz2 xz lz lzma cab z zipx");

@@ -23,7 +23,7 @@ namespace FileJugglerCore.Variables.FileProperties
 
         public override string GetValue(RuleFileInformation fileInformation, IFileJugglerLogger logger)
         {
-            return Content = FileType.GetFileType(fileInformation.FileInfo.Extension).ToString();
+            return Content = FileTypeMapping.GetFileType(fileInformation.FileInfo.Extension).ToString();
         }
     }
 }
