@@ -1,10 +1,10 @@
 /*
- * Sends the name and licence key the user enters to the licence server named by the LicenseServer
- * setting and shows its answer. The licence state itself is not changed here.
+ * Sends the name and licence key the user enters to the licence server and shows its answer. The
+ * server's address is read from the FILEJUGGLER_LICENSE_SERVER environment variable (default: this
+ * machine). The licence state itself is not changed here.
  */
 using System;
 using System.Collections.Specialized;
-using System.Configuration;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
@@ -21,6 +21,8 @@ namespace FileJuggler
 
         private async void RegisterButtonClick(object sender, RoutedEventArgs e)
         {
+            string address = Environment.GetEnvironmentVariable("FILEJUGGLER_LICENSE_SERVER");
+            if (string.IsNullOrEmpty(address)) address = "http://localhost:8731/register/";
             var values = new NameValueCollection { { "name", NameBox.Text }, { "key", KeyBox.Text } };
             RegisterButton.IsEnabled = false;
             ResultText.Text = "Contacting the license server...";
@@ -31,7 +33,7 @@ namespace FileJuggler
                 {
                     using (var client = new WebClient())
                     {
-                        return Encoding.UTF8.GetString(client.UploadValues(ConfigurationManager.AppSettings["LicenseServer"], values));
+                        return Encoding.UTF8.GetString(client.UploadValues(address, values));
                     }
                 });
             }

@@ -1,12 +1,13 @@
 /*
- * Checks the update feed named by the UpdateFeed setting. The feed gives the latest build on its
- * first line and its release date (yyyy-MM-dd) on the second. The latest build is recorded in the
+ * Checks the update feed at the address in the FILEJUGGLER_UPDATE_FEED environment variable (default:
+ * UpdateFeed\latest.txt in the program's folder; a path is read relative to that folder, an http
+ * address is fetched). The feed gives the latest build on its first line and its release date
+ * (yyyy-MM-dd) on the second. The latest build is recorded in the
  * controller's update state; when it is newer than the running program and the user has not chosen
  * to ignore it, the tray balloon and the main window's update menu item are shown. A feed that
  * cannot be read leaves everything as it was.
  */
 using System;
-using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -37,7 +38,7 @@ namespace FileJuggler.Updates
             DateTime release;
             try
             {
-                string[] feed = await Task.Run(() => ReadFeed(ConfigurationManager.AppSettings["UpdateFeed"]));
+                string[] feed = await Task.Run(() => ReadFeed(Environment.GetEnvironmentVariable("FILEJUGGLER_UPDATE_FEED")));
                 build = feed[0].Trim();
                 release = DateTime.ParseExact(feed[1].Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture);
                 if (new Version(build) <= Assembly.GetExecutingAssembly().GetName().Version)
@@ -63,6 +64,7 @@ namespace FileJuggler.Updates
 
         private static string[] ReadFeed(string address)
         {
+            if (string.IsNullOrEmpty(address)) address = @"UpdateFeed\latest.txt";
             var uri = new Uri(new Uri(AppDomain.CurrentDomain.BaseDirectory), address);
             using (var client = new WebClient())
             {

@@ -1,7 +1,8 @@
 // Stand-in for the licence server that the program's registration window asks. It listens on the
-// address given as the first argument (default http://localhost:8731/register/, the program's
-// LicenseServer setting), reads the posted name and key and answers in plain text. It has issued no
-// licence keys, so it knows no key and refuses every registration: the program stays in its trial.
+// address given as the first argument (default http://localhost:8731/register/, where the program
+// sends registrations unless FILEJUGGLER_LICENSE_SERVER names another address), reads the posted
+// name and key and answers in plain text. It has issued no licence keys, so it knows no key and
+// refuses every registration: the program stays in its trial.
 using System;
 using System.Collections.Generic;
 using System.IO;
