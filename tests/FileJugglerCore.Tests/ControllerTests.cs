@@ -61,6 +61,7 @@ namespace FileJugglerCore.Tests
             Assert.Equal(new[] { "yyyy" }, loadedVariable.FormatPattern);
             Assert.Equal(Controller.Variables.Count, reloaded.Variables.Count);
             Assert.Contains(reloaded.GetUsedVariables(loadedRule), u => u.Variable.Id == userVariable.Id);
+            Assert.Equal(new[] { loadedRule }, RuleIterator.GetRulesUsingVariable(reloaded.RuleItems, userVariable.Id));
             Assert.Equal("Inner", reloaded.RuleDescriptions.GetRuleDescriptions()[((Rule)group(reloaded).Rules[0]).RuleId]);
         }
 
@@ -180,6 +181,11 @@ namespace FileJugglerCore.Tests
             Assert.Equal(byRule.Count + new LiteDbLogQuery(new LiteDbLogQueryFilter { Message = "Leaver" }, 100, descriptions).Count, both.Count);
             Assert.Equal(2, new LiteDbLogQuery(new LiteDbLogQueryFilter { Message = "Greeter" }, 2, descriptions).Count);
 
+            new FileJugglerCore.ExceptionReporting.ExceptionReporter().ReportException(new InvalidOperationException("Broken thing"), false, false);
+            var report = new LiteDbLogQuery(new LiteDbLogQueryFilter { Message = "broken thing" }, 100, descriptions).GetResults(0, 1).Single();
+            Assert.Equal("Error", report["_l"].AsString);
+            Assert.Contains("InvalidOperationException", report["_x"].AsString);
+
             int all = Controller.LogStats.RecordCount;
             Controller.ControllerState.LogSettings.PurgeLog = true;
             Controller.ControllerState.LogSettings.LogPurgeAfterDays = -1;
@@ -189,6 +195,24 @@ namespace FileJugglerCore.Tests
             Assert.True(purged);
             Assert.True(Controller.LogStats.RecordCount < all);
             Assert.Equal(-1, new Controller().ControllerState.LogSettings.LogPurgeAfterDays);
+        }
+
+        [Fact]
+        public void StatePersistsThroughSetters()
+        {
+            var state = Controller.ControllerState;
+            state.Updates.IgnoreBuilds.Add("2.1.5");
+            state.Updates.IgnoreBuilds.Add("2.1.6");
+            state.Updates.IgnoreBuilds.Remove("2.1.5");
+            state.Updates.LatestBuild = "2.1.6";
+            state.Incentives.FeedbackLicenseShowCount++;
+            state.Messages.RulesAreStillRunningMessageshown = true;
+
+            var reloaded = new Controller().ControllerState;
+            Assert.Equal(new[] { "2.1.6" }, reloaded.Updates.IgnoreBuilds);
+            Assert.Equal("2.1.6", reloaded.Updates.LatestBuild);
+            Assert.Equal(1, reloaded.Incentives.FeedbackLicenseShowCount);
+            Assert.True(reloaded.Messages.RulesAreStillRunningMessageshown);
         }
     }
 }
