@@ -16,14 +16,6 @@ namespace FileJugglerCore.ExceptionReporting
             }
         }
 
-        public bool GetValue()
-        {
-            using (var key = Registry.CurrentUser.OpenSubKey(KeyName))
-            {
-                return key?.GetValue(ValueName) is int value && value != 0;
-            }
-        }
-
         public void SetValue(bool consent)
         {
             using (var key = Registry.CurrentUser.CreateSubKey(KeyName))

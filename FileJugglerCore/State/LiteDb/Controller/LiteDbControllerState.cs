@@ -10,14 +10,12 @@ namespace FileJugglerCore.State.LiteDb.Controller
     {
         public LiteDbControllerState(LiteDatabase database)
         {
-            Database = database;
             Messages = new LiteDbMessagesState(database);
             Updates = new LiteDbUpdatesState(database);
             Incentives = new LiteDbIncentivesState(database);
             LogSettings = new LiteDbLogSettingsState(database);
         }
 
-        public LiteDatabase Database { get; }
         public LiteDbMessagesState Messages { get; }
         public LiteDbUpdatesState Updates { get; }
         public LiteDbIncentivesState Incentives { get; }
