@@ -10,7 +10,6 @@ namespace FileJugglerCore.State.LiteDb.Controller
     {
         public LiteDbControllerState(LiteDatabase database)
         {
-            Database = database;
             Messages = new LiteDbMessagesState(database);
             Updates = new LiteDbUpdatesState(database);
             Incentives = new LiteDbIncentivesState(database);
@@ -18,7 +17,6 @@ namespace FileJugglerCore.State.LiteDb.Controller
             Evernote = new LiteDbEvernoteState(database);
         }
 
-        public LiteDatabase Database { get; }
         public LiteDbMessagesState Messages { get; }
         public LiteDbUpdatesState Updates { get; }
         public LiteDbIncentivesState Incentives { get; }
