@@ -45,7 +45,7 @@ namespace FileJuggler
         {
             this.controllerViewModel = controllerViewModel;
 
-            path = Path.Combine(FileJugglerCore.Configuration.ConfigurationPath, "Screenshots");
+            path = Path.Combine(FileJugglerCore.CoreConfig.Instance.ConfigurationPath, "Screenshots");
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);

@@ -78,7 +78,7 @@ namespace FileJuggler.DefaultRules
 
             if (CanCreateExactFileTypeMatch())
             {
-                FileTypes fileType = FileType.GetFileType(Path.GetExtension(matchFiles[0]));
+                FileTypes fileType = FileTypeMapping.GetFileType(Path.GetExtension(matchFiles[0]));
 
                 ConditionListAll allCondition = new ConditionListAll();
 
@@ -228,10 +228,10 @@ namespace FileJuggler.DefaultRules
 
         private bool CanCreateExactFileTypeMatch()
         {
-            var matchFileType = FileType.GetFileType(Path.GetExtension(matchFiles[0]));
+            var matchFileType = FileTypeMapping.GetFileType(Path.GetExtension(matchFiles[0]));
             foreach (string file in matchFiles)
             {
-                if (FileType.GetFileType(Path.GetExtension(file)) != matchFileType)
+                if (FileTypeMapping.GetFileType(Path.GetExtension(file)) != matchFileType)
                 {
                     return false;
                 }
@@ -245,7 +245,7 @@ namespace FileJuggler.DefaultRules
             {
                 foreach (string file in dontMatchFiles)
                 {
-                    if (FileType.GetFileType(Path.GetExtension(file)) == matchFileType)
+                    if (FileTypeMapping.GetFileType(Path.GetExtension(file)) == matchFileType)
                     {
                         return false;
                     }

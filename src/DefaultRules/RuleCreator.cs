@@ -234,7 +234,7 @@ namespace FileJuggler.DefaultRules
             {
                 if (!file.Attributes.HasFlag(FileAttributes.Hidden) && !file.Attributes.HasFlag(FileAttributes.System))
                 {
-                    var fileType = FileType.GetFileType(file.Extension);
+                    var fileType = FileTypeMapping.GetFileType(file.Extension);
                     if (fileType == FileTypes.Unknown)
                     {
                         files.Add(Path.GetFileNameWithoutExtension(file.FullName).ToLower());
