@@ -1,6 +1,6 @@
 /*
  * A rule in the rule tree, with its live status. Switching Enabled here saves the configuration at
- * once.
+ * once; a saved change made in the rule's tab shows here after the save.
  */
 using FileJugglerCore;
 
@@ -12,6 +12,7 @@ namespace FileJuggler.ViewModels.RuleViewModels
         {
             Rule = rule;
             Status = new RuleStatusViewModel(rule.Status);
+            viewModelServices.MessageDispatcher.ConfigurationSaved += (sender, args) => OnPropertyChanged("Enabled");
         }
 
         public Rule Rule { get; }
