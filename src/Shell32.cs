@@ -9,7 +9,7 @@ namespace FileJuggler
 {
     public class Shell32
     {
-        public const int MAX_PATH = 256;
+        public const int MAX_PATH = 260;
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         public struct SHFILEINFO
