@@ -48,7 +48,7 @@ namespace FileJuggler
                 if (args.Button == MouseButtons.Left)
                 {
                     MainWindow.Show();
-                    MainWindow.WindowState = WindowState.Normal;
+                    if (MainWindow.WindowState == WindowState.Minimized) MainWindow.WindowState = WindowState.Normal;
                     MainWindow.Activate();
                 }
             };
