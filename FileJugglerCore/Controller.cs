@@ -29,6 +29,7 @@ namespace FileJugglerCore
         private readonly LoggingLevelSwitch levelSwitch = new LoggingLevelSwitch();
         private readonly LiteDbRuleDescriptions ruleDescriptions;
         private readonly object runLock = new object();
+        private readonly List<Rule> startedRules = new List<Rule>();
         private bool running;
 
         public Controller()
@@ -100,7 +101,7 @@ namespace FileJugglerCore
             lock (runLock)
             {
                 running = false;
-                foreach (var rule in Rules) rule.Stop();
+                StopRules();
                 Status.ActivityStatusMessage = "Rules are stopped";
             }
         }
@@ -108,19 +109,23 @@ namespace FileJugglerCore
         private void StartRules()
         {
             SetControllerOnRules();
-            foreach (var rule in Rules) rule.Stop();
-            int count = 0;
-            foreach (var rule in EnabledRules)
-            {
-                rule.Start();
-                count++;
-            }
+            StopRules();
+            startedRules.AddRange(EnabledRules);
+            foreach (var rule in startedRules) rule.Start();
+            int count = startedRules.Count;
             RunningMessage = count == 1 ? "1 rule is running" : count + " rules are running";
             Status.ActivityStatusMessage = RunningMessage;
         }
 
         /// <summary>The status text while the rules wait for files.</summary>
         internal string RunningMessage { get; private set; }
+
+        /// <summary>Stops the rules started last, also those since removed from the rule tree.</summary>
+        private void StopRules()
+        {
+            foreach (var rule in startedRules) rule.Stop();
+            startedRules.Clear();
+        }
 
         private void SetControllerOnRules()
         {
@@ -135,6 +140,7 @@ namespace FileJugglerCore
         {
             lock (runLock)
             {
+                database.BeginTrans();
                 var ruleItems = database.GetCollection(RuleItemsCollection);
                 ruleItems.DeleteAll();
                 ruleItems.InsertBulk(RuleItems.ToList().Select((item, index) => new BsonDocument
@@ -150,6 +156,7 @@ namespace FileJugglerCore
                     ["_id"] = index,
                     ["item"] = database.Mapper.Serialize(typeof(Variable), variable),
                 }));
+                database.Commit();
 
                 ruleDescriptions.Update(Rules);
                 if (running) StartRules();

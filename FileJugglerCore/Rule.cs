@@ -25,6 +25,7 @@ namespace FileJugglerCore
         private List<DirectoryMonitor> monitors;
         private BlockingCollection<QueuedFile> queue;
         private ConcurrentDictionary<string, bool> queued;
+        private ConcurrentDictionary<string, long> notMatching;
         private CancellationTokenSource stopping;
 
         public Guid RuleId { get; set; } = Guid.NewGuid();
@@ -126,6 +127,7 @@ namespace FileJugglerCore
             Stop();
             queue = new BlockingCollection<QueuedFile>();
             queued = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
+            notMatching = new ConcurrentDictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             stopping = new CancellationTokenSource();
             var currentQueue = queue;
             var token = stopping.Token;
@@ -218,10 +220,16 @@ namespace FileJugglerCore
             {
                 var usedVariables = controller.GetUsedVariables(this).ToList();
                 var file = new RuleFileInformation(new FileInfo(path), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
-                if (checkState && State.ShouldIgnoreFile(file)) return;
+                if (checkState && (State.ShouldIgnoreFile(file)
+                    || notMatching.TryGetValue(path, out long modified) && modified == file.Modified.Ticks))
+                {
+                    return;
+                }
 
                 if (Condition == null || !Condition.Evaluate(file, logger).Result)
                 {
+                    // Not tested again while the rule runs, unless the file changes.
+                    if (checkState) notMatching[path] = file.Modified.Ticks;
                     logger.Debug("File {file} does not match the conditions");
                     return;
                 }

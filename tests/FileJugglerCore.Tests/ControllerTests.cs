@@ -123,6 +123,22 @@ namespace FileJugglerCore.Tests
         }
 
         [Fact]
+        public void RuleRemovedOrDisabledStopsWhenSaved()
+        {
+            var removed = MakeRule(NameContains("x"), new DeleteFile());
+            var disabled = MakeRule(NameContains("x"), new DeleteFile());
+            Controller.SaveConfiguration();
+            Controller.Start();
+            Controller.RuleItems.Remove(removed);
+            disabled.Enabled = false;
+            Controller.SaveConfiguration();
+            Assert.Equal("0 rules are running", Controller.Status.ActivityStatusMessage);
+            string file = MakeFile("x.txt");
+            System.Threading.Thread.Sleep(1500);
+            Assert.True(File.Exists(file));
+        }
+
+        [Fact]
         public void ProcessedFileIsSkippedUntilItChangesOrIsMarkedUnprocessed()
         {
             string target = Path.Combine(Root, "target");
