@@ -18,9 +18,12 @@ namespace FileJugglerCore.Conditions
         [Description("matches regular expression")]
         RegularExpression,
 
-        // Names used by the rule creator
+        // Names used by the rule creator; the same descriptions, since either name may label the value.
+        [Description("contains")]
         Contains = CaseInsensitiveContainsString,
+        [Description("is")]
         Equals = Is,
+        [Description("matches regular expression")]
         MatchesRegularExpression = RegularExpression,
     }
 
