@@ -12,7 +12,7 @@ namespace FileJugglerCore
     /// </summary>
     public class RuleFileInformation
     {
-        private static readonly Regex VariableToken = new Regex(@"\|([0-9a-fA-F\-]{36})\|");
+        private static readonly Regex VariableToken = new Regex(@"\|([0-9a-fA-F]{8}(?:-[0-9a-fA-F]{4}){3}-[0-9a-fA-F]{12})\|");
         private readonly Dictionary<Guid, Variable> variables = new Dictionary<Guid, Variable>();
         private readonly Dictionary<Guid, string> values = new Dictionary<Guid, string>();
         private readonly IFileJugglerLogger logger;
