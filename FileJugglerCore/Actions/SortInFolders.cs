@@ -9,8 +9,6 @@ namespace FileJugglerCore.Actions
         Month,
         Day,
         Filetype,
-
-        FileType = Filetype,
     }
 
     /// <summary>

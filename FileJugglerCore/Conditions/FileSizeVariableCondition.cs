@@ -14,10 +14,6 @@ namespace FileJugglerCore.Conditions
         Kb,
         Mb,
         Gb,
-
-        Kilobytes = Kb,
-        Megabytes = Mb,
-        Gigabytes = Gb,
     }
 
     /// <summary>The file is larger or smaller than Size × Unit.</summary>

@@ -7,10 +7,6 @@ namespace FileJugglerCore.Conditions
     {
         TypeIs,
         TypeIsNot,
-
-        Is = TypeIs,
-        NoIs = TypeIsNot,
-        Equals = TypeIs,
     }
 
     /// <summary>The file's type (by extension) is, or is not, FileTypeSelected.</summary>

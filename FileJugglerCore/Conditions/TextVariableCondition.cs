@@ -17,14 +17,6 @@ namespace FileJugglerCore.Conditions
         IsNot,
         [Description("matches regular expression")]
         RegularExpression,
-
-        // Names used by the rule creator; the same descriptions, since either name may label the value.
-        [Description("contains")]
-        Contains = CaseInsensitiveContainsString,
-        [Description("is")]
-        Equals = Is,
-        [Description("matches regular expression")]
-        MatchesRegularExpression = RegularExpression,
     }
 
     public enum TextSearchType

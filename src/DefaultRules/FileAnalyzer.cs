@@ -53,7 +53,7 @@ namespace FileJuggler.DefaultRules
                     {
                         VariableId = PredefinedVariables.FileNameId,
                         SearchText = word,
-                        ExpressionType = TextSearchExpressionType.Contains,
+                        ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
 
                     });
                 }
@@ -69,7 +69,7 @@ namespace FileJuggler.DefaultRules
                 TextVariableCondition feCondition = new TextVariableCondition();
                 feCondition.VariableId = PredefinedVariables.FileExtensionId;
                 feCondition.SearchText = Path.GetExtension(files[0]).TrimStart('.');
-                feCondition.ExpressionType = TextSearchExpressionType.Equals;
+                feCondition.ExpressionType = TextSearchExpressionType.Is;
 
                 allCondition.Conditions.Add(feCondition);
                 rule.Condition = allCondition;
@@ -84,7 +84,7 @@ namespace FileJuggler.DefaultRules
 
                 FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
                 fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
-                fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
+                fileTypeCondition.FileTypeExpression = FileTypeExpressions.TypeIs;
                 fileTypeCondition.FileTypeSelected = fileType;
 
                 allCondition.Conditions.Add(fileTypeCondition);

@@ -28,7 +28,7 @@ namespace FileJuggler.DefaultRules
 
             FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
             fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
-            fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
+            fileTypeCondition.FileTypeExpression = FileTypeExpressions.TypeIs;
             fileTypeCondition.FileTypeSelected = FileTypes.Audio;
 
             allCondition.Conditions.Add(fileTypeCondition);
@@ -60,7 +60,7 @@ namespace FileJuggler.DefaultRules
 
             FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
             fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
-            fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
+            fileTypeCondition.FileTypeExpression = FileTypeExpressions.TypeIs;
             fileTypeCondition.FileTypeSelected = FileTypes.Image;
 
             allCondition.Conditions.Add(fileTypeCondition);
@@ -86,7 +86,7 @@ namespace FileJuggler.DefaultRules
 
             FileTypeVariableCondition fileTypeCondition = new FileTypeVariableCondition();
             fileTypeCondition.VariableId = PredefinedVariables.FileTypeId;
-            fileTypeCondition.FileTypeExpression = FileTypeExpressions.Equals;
+            fileTypeCondition.FileTypeExpression = FileTypeExpressions.TypeIs;
             fileTypeCondition.FileTypeSelected = FileTypes.Compressed;
 
             allCondition.Conditions.Add(fileTypeCondition);
@@ -112,7 +112,7 @@ namespace FileJuggler.DefaultRules
             rule.Condition = allCondition;
 
 
-            rule.Actions.Add(new SortInFolders() { SortType = SortType.FileType, TargetDirectory = Path.Combine(KnownFolders.Downloads.Path, "Sorted") });
+            rule.Actions.Add(new SortInFolders() { SortType = SortType.Filetype, TargetDirectory = Path.Combine(KnownFolders.Downloads.Path, "Sorted") });
 
             return rule;
         }
@@ -129,8 +129,8 @@ namespace FileJuggler.DefaultRules
             ConditionListAll allCondition = new ConditionListAll();
 
             ConditionListAny anyLnkUrl = new ConditionListAny();
-            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Equals, SearchText = "lnk" });
-            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Equals, SearchText = "url" });
+            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Is, SearchText = "lnk" });
+            anyLnkUrl.Conditions.Add(new TextVariableCondition() { VariableId = PredefinedVariables.FileExtensionId, ExpressionType = TextSearchExpressionType.Is, SearchText = "url" });
 
             allCondition.Conditions.Add(anyLnkUrl);
             rule.Condition = allCondition;
@@ -380,7 +380,7 @@ namespace FileJuggler.DefaultRules
                         {
                             VariableId = PredefinedVariables.FileNameId,
                             SearchText = segment,
-                            ExpressionType = TextSearchExpressionType.Contains,
+                            ExpressionType = TextSearchExpressionType.CaseInsensitiveContainsString,
 
                         });
                     }

@@ -43,7 +43,7 @@ namespace FileJuggler.ViewModels
 				throw new ArgumentException("EnumType must be an Enumeration type");
 			}
 
-			foreach (var item in Enum.GetValues(typeof(EnumType)).Cast<object>().Distinct())
+			foreach (var item in Enum.GetValues(typeof(EnumType)))
 			{
 				yield return new EnumValueDescription()
 				{

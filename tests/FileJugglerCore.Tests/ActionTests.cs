@@ -108,7 +108,7 @@ namespace FileJugglerCore.Tests
         [Theory]
         [InlineData(SortType.Month, "2022-03")]
         [InlineData(SortType.Day, "2022-03-04")]
-        [InlineData(SortType.FileType, "Audio")]
+        [InlineData(SortType.Filetype, "Audio")]
         public void SortInFoldersBySortType(SortType sortType, string folder)
         {
             string file = MakeFile("song.mp3");

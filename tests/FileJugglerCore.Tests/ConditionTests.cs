@@ -19,7 +19,7 @@ namespace FileJugglerCore.Tests
 
         [Theory]
         [InlineData(TextSearchExpressionType.CaseInsensitiveContainsString, "VOICE", true)]
-        [InlineData(TextSearchExpressionType.Contains, "bill", false)]
+        [InlineData(TextSearchExpressionType.CaseInsensitiveContainsString, "bill", false)]
         [InlineData(TextSearchExpressionType.DoesNotContain, "bill", true)]
         [InlineData(TextSearchExpressionType.Is, "Invoice-2024", true)]
         [InlineData(TextSearchExpressionType.Is, "Invoice", false)]
