@@ -15,7 +15,19 @@ namespace FileJuggler.ViewModels.Variables
         {
             this.variable = variable;
             Description = "Find text that matches the pattern below";
+            // The elements the pattern editor offers: each a regular expression part with its name.
+            PatternElements = new Dictionary<string, string>
+            {
+                {@"\d", "Digit"},
+                {@"\d+", "Number"},
+                {@"[a-zA-Z]", "Letter"},
+                {@"\w+", "Word"},
+                {@"\s+", "Space"},
+                {@".*?", "Any text"}
+            };
         }
+
+        public Dictionary<string, string> PatternElements { get; private set; }
 
         public IEnumerable<string> Match
         {
