@@ -1,35 +1,35 @@
 /*
  * Holds the licence and trial state for one run of the program. No licence key is kept here: the
  * program is unlicensed and runs as a trial. The trial is counted in days from the first start,
- * whose date is stored in the configuration folder on the run that starts the trial; that run
+ * whose date is stored in the user's registry (not in the configuration folder, so that pointing the
+ * configuration elsewhere does not start a new trial) on the run that starts the trial; that run
  * reports TrialStartedNow. The two flags record which trial windows this run has already shown.
  */
 using System;
 using System.Globalization;
-using System.IO;
-using FileJugglerCore;
+using Microsoft.Win32;
 
 namespace FileJuggler
 {
     public class LicenseHelper
     {
-        private const string FirstStartFileName = "FirstStart.txt";
+        private const string KeyName = @"Software\FileJuggler";
+        private const string FirstStartValueName = "FirstStart";
         private readonly DateTime firstStart;
 
         public LicenseHelper()
         {
-            string firstStartFile = Path.Combine(CoreConfig.Instance.ConfigurationPath, FirstStartFileName);
-
-            if (File.Exists(firstStartFile) &&
-                DateTime.TryParseExact(File.ReadAllText(firstStartFile).Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out firstStart))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyName))
             {
-                return;
-            }
+                if (DateTime.TryParseExact(key.GetValue(FirstStartValueName) as string, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out firstStart))
+                {
+                    return;
+                }
 
-            firstStart = DateTime.Today;
-            Directory.CreateDirectory(CoreConfig.Instance.ConfigurationPath);
-            File.WriteAllText(firstStartFile, firstStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-            TrialStartedNow = true;
+                firstStart = DateTime.Today;
+                key.SetValue(FirstStartValueName, firstStart.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                TrialStartedNow = true;
+            }
         }
 
         public bool IsLicensed { get; }

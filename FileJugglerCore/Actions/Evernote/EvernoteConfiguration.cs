@@ -10,7 +10,7 @@ namespace FileJugglerCore.Actions.Evernote
     /// </summary>
     public static class EvernoteConfiguration
     {
-        public static string EvernoteHost => Setting("FILEJUGGLER_EVERNOTE_HOST") ?? "http://localhost";
+        public static string EvernoteHost => Setting("FILEJUGGLER_EVERNOTE_HOST") ?? "http://localhost:8732";
 
         public static string ConsumerKey => Setting("FILEJUGGLER_EVERNOTE_CONSUMER_KEY") ?? "";
 

@@ -172,7 +172,7 @@ namespace FileJuggler.ViewModels.Actions
 				evernoteAuthorization = new EvernoteAuthorization();
 				evernoteAuthorization.Closing += delegate (object c, System.ComponentModel.CancelEventArgs e)
 				{
-					if (evernoteAuthorization.AuthToken != null)
+					if (!String.IsNullOrEmpty(evernoteAuthorization.AuthToken))
 					{
 						evernoteState.SaveAuthToken(evernoteAuthorization.AuthToken);
 						authToken = evernoteAuthorization.AuthToken;
@@ -193,7 +193,7 @@ namespace FileJuggler.ViewModels.Actions
 			set
 			{
 				optionsExpanded = value;
-				OnPropertyChanged("OptionsExpanded");
+				OnPropertyChanged("OptionsExpanded", false);
 			}
 		}
 		#endregion Public members
