@@ -41,16 +41,17 @@ namespace FileJuggler.ViewModels
 		private const int pageSize = 1000;
 		/// <summary>
 		/// Placeholders handed out for uncached indexes, keyed by list index; the read worker fills
-		/// them. Entries are only ever added, so each read pass refills every placeholder handed
-		/// out so far.
+		/// them. An index asked for again while its page is uncached gets a new placeholder in place
+		/// of the old one, and each read pass refills every placeholder handed out so far.
 		/// </summary>
 		private readonly ConcurrentDictionary<int, DatabaseLogItemViewModel> pendingItems = new ConcurrentDictionary<int, DatabaseLogItemViewModel>();
-		private Dictionary<int, List<BsonDocument>> readPages;
+		// Shared by the indexer (UI thread) and the workers, so both are concurrent dictionaries.
+		private IDictionary<int, List<BsonDocument>> readPages;
 		/// <summary>
 		/// The last time each page was requested through the indexer; CleanOldPages uses it to drop
 		/// pages that have been idle for over a minute.
 		/// </summary>
-		private Dictionary<int, DateTime> pageViewTimes;
+		private IDictionary<int, DateTime> pageViewTimes;
 		private Dictionary<Guid, string> RuleDescriptions { get; }
 
 		/// <summary>
@@ -61,8 +62,8 @@ namespace FileJuggler.ViewModels
 		public LogItemsList(LiteDbLogQueryFilter filter, Dictionary<Guid, string> ruleDescriptions)
 		{
 			this.RuleDescriptions = ruleDescriptions;
-			this.readPages = new Dictionary<int, List<BsonDocument>>();
-			this.pageViewTimes = new Dictionary<int, DateTime>();
+			this.readPages = new ConcurrentDictionary<int, List<BsonDocument>>();
+			this.pageViewTimes = new ConcurrentDictionary<int, DateTime>();
 			this.filter = filter;
 			this.searchWorker = new BackgroundWorker();
 			this.searchWorker.DoWork += SearchWorkerDoWork;
@@ -146,13 +147,13 @@ namespace FileJuggler.ViewModels
 				}
 
 				// Not in cache.
-				if (!this.readPages.ContainsKey(pageIndex))
+				if (!this.readPages.TryGetValue(pageIndex, out List<BsonDocument> page))
 				{
 					// This placeholder shows "Loading..." until the read worker calls SetDocument
 					// on this same instance.
 					DatabaseLogItemViewModel item =
 							new DatabaseLogItemViewModel(this.RuleDescriptions);
-					this.pendingItems.TryAdd(index, item);
+					this.pendingItems[index] = item;
 
 					// Only one read runs at a time. Placeholders added while it is busy are picked
 					// up by its loop, which keeps checking until no placeholder lacks a document.
@@ -167,7 +168,7 @@ namespace FileJuggler.ViewModels
 
 				// Cached.
 				return new DatabaseLogItemViewModel(
-                    this.readPages[pageIndex][relativeIndex],
+                    page[relativeIndex],
                     this.RuleDescriptions);
 			}
 			set
