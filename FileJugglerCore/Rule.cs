@@ -118,6 +118,7 @@ namespace FileJugglerCore
                         && Path.GetFullPath(file).StartsWith(Path.GetFullPath(w.Path).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase));
                     ProcessFile(file, watchDirectory?.Path, false);
                 }
+                controller.Status.ActivityStatusMessage = controller.RunningMessage;
             });
         }
 
