@@ -181,7 +181,7 @@ namespace FileJuggler.ViewModels.Conditions
 				{
 					searchVariable = value;
 				}
-				if (value.Kind == SearchVariableViewModelKind.Text)
+				if (searchVariable.Kind == SearchVariableViewModelKind.Text)
 				{
 					textVariableCondition.SearchType = TextSearchType.Text;
 					textVariableCondition.SearchVariableId = Guid.Empty;
@@ -245,7 +245,7 @@ namespace FileJuggler.ViewModels.Conditions
 			};
 			selectWindow.VariableNotSelected += delegate (object sender, EventArgs args)
 			{
-				InsertOtherVariable(existingSearchVariableVM.Id);
+				SearchVariable = existingSearchVariableVM;
 			};
 			selectWindow.Show();
 		}

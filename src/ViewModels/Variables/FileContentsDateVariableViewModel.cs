@@ -52,6 +52,7 @@ namespace FileJuggler.ViewModels.Variables
             set
             {
                 dateVariable.FormatPattern = new List<string>(value);
+                OnPropertyChanged("FormatPattern");
             }
         }
     }
