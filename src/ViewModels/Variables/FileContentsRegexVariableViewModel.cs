@@ -51,6 +51,7 @@ namespace FileJuggler.ViewModels.Variables
             {
                 variable.RegularExpression = value;
                 OnPropertyChanged("RegularExpression");
+                OnPropertyChanged("SyntaxError");
             }
         }
     }
