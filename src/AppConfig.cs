@@ -51,7 +51,7 @@ namespace FileJuggler
                 // Each condition's view is its own XAML resource dictionary at
                 // Controls\Conditions\<name>.xaml, merged into one dictionary so a lookup on
                 // ConditionViews searches all of them.
-                string sourcePath = "Controls/Conditions/" + rc.Type.Name + ".xaml";
+                string sourcePath = @"Controls\Conditions\" + rc.Type.Name + ".xaml";
                 ResourceDictionary rd = new ResourceDictionary();
                 rd.Source = new Uri(sourcePath, UriKind.Relative);
                 conditionViews.MergedDictionaries.Add(rd);
@@ -64,7 +64,7 @@ namespace FileJuggler
                     throw new Exception("No ViewModel found for this action type: " + rc.Type.Name);
                 actionViewModels[rc.Type] = t;
 
-                string sourcePath = "Controls/Actions/" + rc.Type.Name + ".xaml";
+                string sourcePath = @"Controls\Actions\" + rc.Type.Name + ".xaml";
                 ResourceDictionary rd = new ResourceDictionary();
                 rd.Source = new Uri(sourcePath, UriKind.Relative);
                 actionViews.MergedDictionaries.Add(rd);
