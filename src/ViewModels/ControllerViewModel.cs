@@ -159,6 +159,7 @@ namespace FileJuggler.ViewModels
             var newRuleGroup = new RuleGroup();
             newRuleGroup.Description = "New Group";
             Controller.RuleItems.Add(newRuleGroup);
+            Controller.SaveConfiguration();
         }
 
         /// <summary>
@@ -336,6 +337,8 @@ namespace FileJuggler.ViewModels
                 targetGroup.RuleGroup.Rules.Insert(targetIndex,
                     draggedRuleItemItemViewModel.RuleItem);
             }
+
+            Controller.SaveConfiguration();
         }
 
         public string ActivityStatus { get; private set; }
@@ -367,6 +370,7 @@ namespace FileJuggler.ViewModels
                 $"Delete {ruleType}", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 DeleteRuleRecursive(Controller.RuleItems, deleteItem);
+                Controller.SaveConfiguration();
             }
         }
 

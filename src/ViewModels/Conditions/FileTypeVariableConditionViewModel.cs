@@ -36,7 +36,7 @@ namespace FileJuggler.ViewModels.Conditions
             fileTypeItems.Add(new FileTypeItem { Type = FileTypes.Document, Name = "Document" });
             fileTypeItems.Add(new FileTypeItem { Type = FileTypes.Image, Name = "Image" });
             fileTypeItems.Add(new FileTypeItem { Type = FileTypes.Video, Name = "Video" });
-            fileFileTypeItem = fileTypeItems.First(x => x.Type == fileType.FileTypeSelected);
+            fileFileTypeItem = fileTypeItems.FirstOrDefault(x => x.Type == fileType.FileTypeSelected);
         }
 
         public BindingList<FileTypeExpressionsItems> FileTypeExpressionsItems => fileTypeExpressionsItems;

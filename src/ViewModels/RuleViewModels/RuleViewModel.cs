@@ -107,11 +107,11 @@ namespace FileJuggler.ViewModels.RuleViewModels
         }
 
         /// <summary>
-        /// Expanding or selecting a tree item changes no part of the rule.
+        /// Expanding or selecting a tree item, or showing a folder's interval options, changes no part of the rule.
         /// </summary>
         private static bool IsTreeState(PropertyChangedEventArgs e)
         {
-            return e != null && (e.PropertyName == "IsExpanded" || e.PropertyName == "IsSelected");
+            return e != null && (e.PropertyName == "IsExpanded" || e.PropertyName == "IsSelected" || e.PropertyName.StartsWith("IntervalOptions"));
         }
 
         private void ActionsChanged(object sender, PropertyChangedEventArgs e)
