@@ -248,6 +248,8 @@ namespace FileJuggler.ViewModels
                     EditRuleItem(newRuleGroup);
                 }
             }
+
+            Controller.SaveConfiguration();
         }
 
         /// <summary>
