@@ -23,6 +23,7 @@ namespace FileJugglerCore.Actions
         protected static string GetTargetFolder(RuleFileInformation file, string targetDirectory, bool maintainSubfolderStructure)
         {
             string folder = file.ReplaceVariables(targetDirectory);
+            if (string.IsNullOrWhiteSpace(folder)) throw new InvalidOperationException("No target folder is set");
             if (maintainSubfolderStructure && !string.IsNullOrEmpty(file.WatchDirectoryPath))
             {
                 string relative = GetRelativePath(file.WatchDirectoryPath, file.FileInfo.DirectoryName);

@@ -11,7 +11,7 @@ namespace FileJugglerCore.Actions
     /// </summary>
     public class AddToZip : Action
     {
-        public string TargetZipFile { get; set; }
+        public string TargetZipFile { get; set; } = "";
         public bool MaintainSubfolderStructure { get; set; }
         public TargetFileExistsHandling TargetFileExists { get; set; }
 

@@ -6,7 +6,7 @@ namespace FileJugglerCore.Actions
     /// <summary>Copies the file into TargetDirectory; with FollowTargetFile later actions act on the copy.</summary>
     public class CopyFile : Action
     {
-        public string TargetDirectory { get; set; }
+        public string TargetDirectory { get; set; } = "";
         public TargetFileExistsHandling TargetFileExists { get; set; }
         public bool MaintainSubfolderStructure { get; set; }
         public bool FollowTargetFile { get; set; }

@@ -5,7 +5,7 @@ namespace FileJugglerCore.Actions
 {
     public class MoveFile : Action
     {
-        public string TargetDirectory { get; set; }
+        public string TargetDirectory { get; set; } = "";
         public TargetFileExistsHandling TargetFileExists { get; set; }
         public bool RemoveEmptyFolder { get; set; }
         public bool MaintainSubfolderStructure { get; set; }

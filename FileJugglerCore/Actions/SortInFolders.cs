@@ -19,7 +19,7 @@ namespace FileJugglerCore.Actions
     public class SortInFolders : Action
     {
         public SortType SortType { get; set; }
-        public string TargetDirectory { get; set; }
+        public string TargetDirectory { get; set; } = "";
 
         public override string Run(RuleFileInformation file, IFileJugglerLogger logger)
         {
@@ -36,7 +36,7 @@ namespace FileJugglerCore.Actions
                     subfolder = FileTypeMapping.GetFileType(file.FileInfo.Extension).ToString();
                     break;
             }
-            string target = Path.Combine(file.ReplaceVariables(TargetDirectory), subfolder, file.FileInfo.Name);
+            string target = Path.Combine(GetTargetFolder(file, TargetDirectory, false), subfolder, file.FileInfo.Name);
             target = MoveTo(file, target, TargetFileExistsHandling.AddNumber, logger);
             logger.Information("Sorted into {target}", target);
             return target;

@@ -491,6 +491,14 @@ namespace FileJuggler.ViewModels
         public void ImportConfiguration(string filePath, out int importedRules, out int importedVariables)
         {
             Controller.ImportConfiguration(filePath, out importedRules, out importedVariables);
+
+            // Imported variables get their view models, as the loaded ones do in the constructor.
+            Variables.CollectionChanged -= VariablesOnCollectionChanged;
+            foreach (var variable in Controller.Variables.Where(v => Variables.All(m => m.Variable != v)).ToList())
+            {
+                Variables.Add(viewModelServices.RegisteredClassesAccessor.Variables.CreateViewModel(variable));
+            }
+            Variables.CollectionChanged += VariablesOnCollectionChanged;
         }
     }
 }

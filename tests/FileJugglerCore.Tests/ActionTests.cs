@@ -34,6 +34,15 @@ namespace FileJugglerCore.Tests
             Assert.Equal(expectedFiles.Split(','), Directory.GetFiles(Target).Select(Path.GetFileName).OrderBy(n => n));
         }
 
+        [Fact]
+        public void ActionWithoutTargetFolderFailsAndStopsTheLaterActions()
+        {
+            string file = MakeFile("a.txt");
+            Run(file, new SortInFolders(), new DeleteFile());
+            Assert.True(File.Exists(file));
+            Assert.Empty(Directory.GetDirectories(Path.GetDirectoryName(file)));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
