@@ -1,7 +1,8 @@
 /*
  * Base of the detail view models that a rule or group tab edits. Edits go straight to the rule
  * item and set Modified; Save asks, through the dispatcher, for the configuration to be saved, and
- * Close asks for the tab to be closed.
+ * Close asks for the tab to be closed. Closing with unsaved edits (the tab's "No" to saving) puts
+ * back the rule item as it was last saved.
  */
 using FileJugglerCore;
 
@@ -11,11 +12,13 @@ namespace FileJuggler.ViewModels.RuleViewModels
     {
         protected readonly ViewModelServices viewModelServices;
         private bool modified;
+        private RuleItem saved;
 
         protected RuleItemViewModel(RuleItem ruleItem, ViewModelServices viewModelServices)
         {
             RuleItem = ruleItem;
             this.viewModelServices = viewModelServices;
+            saved = (RuleItem)ruleItem.Clone();
 
             SaveCommand = new RelayCommand(Save) { IsEnabled = true };
             SaveAndCloseCommand = new RelayCommand(() => { Save(); Close(); }) { IsEnabled = true };
@@ -50,12 +53,22 @@ namespace FileJuggler.ViewModels.RuleViewModels
         public void Save()
         {
             viewModelServices.MessageDispatcher.RequestSaveRuleItem(this);
+            saved = (RuleItem)RuleItem.Clone();
             Modified = false;
         }
 
         public void Close()
         {
+            if (Modified)
+            {
+                Restore(saved);
+            }
             viewModelServices.MessageDispatcher.RequestCloseRuleItem(this, this);
+        }
+
+        protected virtual void Restore(RuleItem savedItem)
+        {
+            RuleItem.Description = savedItem.Description;
         }
     }
 }

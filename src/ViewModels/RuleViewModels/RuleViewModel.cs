@@ -99,6 +99,16 @@ namespace FileJuggler.ViewModels.RuleViewModels
             return ((App)Application.Current).Controller.GetUsedVariables(Rule);
         }
 
+        protected override void Restore(RuleItem savedItem)
+        {
+            base.Restore(savedItem);
+            var savedRule = (Rule)savedItem;
+            Rule.Enabled = savedRule.Enabled;
+            Rule.WatchDirectories = savedRule.WatchDirectories;
+            Rule.Condition = savedRule.Condition;
+            Rule.Actions = savedRule.Actions;
+        }
+
         private ActionSwitcherViewModel CreateActionSwitcher(Action action)
         {
             var actionSwitcher = new ActionSwitcherViewModel(action, viewModelServices);
