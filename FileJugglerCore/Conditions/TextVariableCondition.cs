@@ -42,6 +42,11 @@ namespace FileJugglerCore.Conditions
             string search = (SearchType == TextSearchType.VariableValue && ExpressionType != TextSearchExpressionType.RegularExpression
                 ? fileInformation.GetValue(SearchVariableId)
                 : fileInformation.ReplaceVariables(SearchText)) ?? "";
+            if (SearchType == TextSearchType.VariableValue && search.Length == 0)
+            {
+                // A search variable that found nothing (say, no match in the file's contents) matches no file.
+                return new ConditionResult(false);
+            }
 
             bool result;
             switch (ExpressionType)

@@ -48,6 +48,14 @@ namespace FileJugglerCore.Tests
             };
             Assert.True(Matches(byVariable, file));
             Assert.False(Matches(byVariable, MakeFile("report.txt")));
+            // A search variable without a value (no extension) matches nothing, though any text contains "".
+            var byEmptyVariable = new TextVariableCondition
+            {
+                VariableId = PredefinedVariables.FileNameId,
+                SearchType = TextSearchType.VariableValue,
+                SearchVariableId = PredefinedVariables.FileExtensionId,
+            };
+            Assert.False(Matches(byEmptyVariable, MakeFile("noextension")));
         }
 
         [Theory]
