@@ -37,9 +37,9 @@ namespace FileJugglerCore
             database = LiteDbDatabase.Current;
             ControllerState = new LiteDbControllerState(database);
 
-            levelSwitch.MinimumLevel = ControllerState.LogSettings.LogDebug ? LogEventLevel.Debug : LogEventLevel.Information;
-            ControllerState.LogSettings.Changed += (s, e) =>
-                levelSwitch.MinimumLevel = ControllerState.LogSettings.LogDebug ? LogEventLevel.Debug : LogEventLevel.Information;
+            void SetLevel() => levelSwitch.MinimumLevel = ControllerState.LogSettings.LogDebug ? LogEventLevel.Debug : LogEventLevel.Information;
+            SetLevel();
+            ControllerState.LogSettings.Changed += (s, e) => SetLevel();
             var serilogLogger = new LoggerConfiguration()
                 .MinimumLevel.ControlledBy(levelSwitch)
                 .WriteTo.Sink(new LiteDbSink(database))
@@ -50,18 +50,31 @@ namespace FileJugglerCore
             ruleDescriptions = new LiteDbRuleDescriptions(database);
 
             Variables = PredefinedVariables.Create();
-            foreach (var document in database.GetCollection(VariablesCollection).FindAll().OrderBy(d => d["_id"].AsInt32))
-            {
-                Variables.Add((Variable)database.Mapper.Deserialize(typeof(Variable), document["item"]));
-            }
-
+            Variables.AddRange(Load<Variable>(VariablesCollection));
             RuleItems = new AsyncObservableCollection<RuleItem>();
-            foreach (var document in database.GetCollection(RuleItemsCollection).FindAll().OrderBy(d => d["_id"].AsInt32))
-            {
-                RuleItems.Add((RuleItem)database.Mapper.Deserialize(typeof(RuleItem), document["item"]));
-            }
+            foreach (var item in Load<RuleItem>(RuleItemsCollection)) RuleItems.Add(item);
             SetControllerOnRules();
         }
+
+        private List<T> Load<T>(string collection)
+        {
+            return database.GetCollection(collection).FindAll().OrderBy(d => d["_id"].AsInt32)
+                .Select(d => (T)database.Mapper.Deserialize(typeof(T), d["item"])).ToList();
+        }
+
+        /// <summary>Replaces the documents of the collection by the items, in order.</summary>
+        private void Store<T>(string collection, IEnumerable<T> items)
+        {
+            var documents = database.GetCollection(collection);
+            documents.DeleteAll();
+            documents.InsertBulk(items.Select((item, index) => new BsonDocument
+            {
+                ["_id"] = index,
+                ["item"] = database.Mapper.Serialize(typeof(T), item),
+            }));
+        }
+
+        private IEnumerable<Variable> UserVariables => Variables.ToArray().Where(v => v.Type == VariableType.User);
 
         public AsyncObservableCollection<RuleItem> RuleItems { get; }
 
@@ -144,21 +157,8 @@ namespace FileJugglerCore
             lock (runLock)
             {
                 database.BeginTrans();
-                var ruleItems = database.GetCollection(RuleItemsCollection);
-                ruleItems.DeleteAll();
-                ruleItems.InsertBulk(RuleItems.ToList().Select((item, index) => new BsonDocument
-                {
-                    ["_id"] = index,
-                    ["item"] = database.Mapper.Serialize(typeof(RuleItem), item),
-                }));
-
-                var variables = database.GetCollection(VariablesCollection);
-                variables.DeleteAll();
-                variables.InsertBulk(Variables.ToArray().Where(v => v.Type == VariableType.User).Select((variable, index) => new BsonDocument
-                {
-                    ["_id"] = index,
-                    ["item"] = database.Mapper.Serialize(typeof(Variable), variable),
-                }));
+                Store(RuleItemsCollection, RuleItems.ToList());
+                Store(VariablesCollection, UserVariables);
                 database.Commit();
 
                 ruleDescriptions.Update(Rules);
@@ -176,7 +176,7 @@ namespace FileJugglerCore
             {
                 root.Add(new XElement("RuleItem", JsonSerializer.Serialize(database.Mapper.Serialize(typeof(RuleItem), item))));
             }
-            foreach (var variable in Variables.ToArray().Where(v => v.Type == VariableType.User))
+            foreach (var variable in UserVariables)
             {
                 root.Add(new XElement("Variable", JsonSerializer.Serialize(database.Mapper.Serialize(typeof(Variable), variable))));
             }

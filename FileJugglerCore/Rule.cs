@@ -220,7 +220,9 @@ namespace FileJugglerCore
             try
             {
                 var usedVariables = controller.GetUsedVariables(this).ToList();
-                var file = new RuleFileInformation(new FileInfo(path), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
+                RuleFileInformation Read(string filePath) =>
+                    new RuleFileInformation(new FileInfo(filePath), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
+                var file = Read(path);
                 if (checkState && (State.ShouldIgnoreFile(file)
                     || notMatching.TryGetValue(path, out long modified) && modified == file.Modified.Ticks))
                 {
@@ -246,7 +248,7 @@ namespace FileJugglerCore
                     if (current == null) break;
                     if (current != file.FullName)
                     {
-                        file = new RuleFileInformation(new FileInfo(current), usedVariables, logger) { WatchDirectoryPath = watchDirectoryPath };
+                        file = Read(current);
                     }
                     try
                     {

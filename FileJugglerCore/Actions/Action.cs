@@ -63,20 +63,19 @@ namespace FileJugglerCore.Actions
                     logger.Information("Target file {target} exists, file skipped", target);
                     return null;
                 default:
-                    return GetFreeFileName(target);
+                    return GetFreeFileName(target, File.Exists);
             }
         }
 
-        /// <summary>"name.ext" becomes "name (2).ext", "name (3).ext" ... until the name is free.</summary>
-        protected static string GetFreeFileName(string path)
+        /// <summary>"name.ext" becomes "name (2).ext", "name (3).ext" ... until the name is not taken.</summary>
+        protected static string GetFreeFileName(string path, Func<string, bool> taken)
         {
-            string folder = Path.GetDirectoryName(path);
-            string name = Path.GetFileNameWithoutExtension(path);
             string extension = Path.GetExtension(path);
+            string name = path.Substring(0, path.Length - extension.Length);
             for (int i = 2; ; i++)
             {
-                string candidate = Path.Combine(folder, name + " (" + i + ")" + extension);
-                if (!File.Exists(candidate)) return candidate;
+                string candidate = name + " (" + i + ")" + extension;
+                if (!taken(candidate)) return candidate;
             }
         }
 

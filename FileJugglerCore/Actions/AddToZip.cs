@@ -44,10 +44,7 @@ namespace FileJugglerCore.Actions
                     }
                     else
                     {
-                        string name = entryName.Substring(0, entryName.Length - Path.GetExtension(entryName).Length);
-                        int i = 2;
-                        while (archive.GetEntry(name + " (" + i + ")" + Path.GetExtension(entryName)) != null) i++;
-                        entryName = name + " (" + i + ")" + Path.GetExtension(entryName);
+                        entryName = GetFreeFileName(entryName, name => archive.GetEntry(name) != null);
                     }
                 }
                 archive.CreateEntryFromFile(file.FullName, entryName);

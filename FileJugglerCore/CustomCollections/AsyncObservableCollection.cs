@@ -15,25 +15,23 @@ namespace FileJugglerCore.CustomCollections
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (context == null || SynchronizationContext.Current == context)
-            {
-                base.OnCollectionChanged(e);
-            }
-            else
-            {
-                context.Send(_ => base.OnCollectionChanged(e), null);
-            }
+            OnContext(() => base.OnCollectionChanged(e));
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
+            OnContext(() => base.OnPropertyChanged(e));
+        }
+
+        private void OnContext(System.Action raise)
+        {
             if (context == null || SynchronizationContext.Current == context)
             {
-                base.OnPropertyChanged(e);
+                raise();
             }
             else
             {
-                context.Send(_ => base.OnPropertyChanged(e), null);
+                context.Send(_ => raise(), null);
             }
         }
     }

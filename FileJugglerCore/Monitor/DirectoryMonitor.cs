@@ -32,7 +32,7 @@ namespace FileJugglerCore.Monitor
             }
             if (watchDirectory.Interval > 0)
             {
-                timer = new Timer(_ => Scan(), null, 0, watchDirectory.Interval * 1000);
+                timer = new Timer(_ => Scan(watchDirectory.Path), null, 0, watchDirectory.Interval * 1000);
                 return;
             }
             try
@@ -51,7 +51,7 @@ namespace FileJugglerCore.Monitor
             {
                 logger.Error(ex, "Could not monitor folder {folder}", watchDirectory.Path);
             }
-            ThreadPool.QueueUserWorkItem(_ => Scan());
+            ThreadPool.QueueUserWorkItem(_ => Scan(watchDirectory.Path));
         }
 
         /// <summary>A new or changed file, or a folder that appeared below the watched one (its files are listed).</summary>
@@ -59,11 +59,6 @@ namespace FileJugglerCore.Monitor
         {
             if (File.Exists(path)) fileFound(path);
             else if (watchDirectory.WatchSubDirs && Directory.Exists(path)) Scan(path);
-        }
-
-        private void Scan()
-        {
-            Scan(watchDirectory.Path);
         }
 
         private void Scan(string folder)

@@ -7,25 +7,26 @@ namespace FileJugglerCore.State.LiteDb
     /// <summary>The one LiteDB database in the configuration folder, opened once per folder and shared.</summary>
     public static class LiteDbDatabase
     {
-        public const string FileName = "FileJuggler.db";
+        private const string FileName = "FileJuggler.db";
         private static readonly Dictionary<string, LiteDatabase> Databases = new Dictionary<string, LiteDatabase>();
-
-        public static LiteDatabase Current => Get(CoreConfig.Instance.ConfigurationPath);
 
         public static string CurrentFile => Path.Combine(CoreConfig.Instance.ConfigurationPath, FileName);
 
-        public static LiteDatabase Get(string folder)
+        public static LiteDatabase Current
         {
-            string file = Path.GetFullPath(Path.Combine(folder, FileName));
-            lock (Databases)
+            get
             {
-                if (!Databases.TryGetValue(file, out var database))
+                string file = Path.GetFullPath(CurrentFile);
+                lock (Databases)
                 {
-                    Directory.CreateDirectory(folder);
-                    database = new LiteDatabase(new ConnectionString { Filename = file }, new BsonMapper());
-                    Databases[file] = database;
+                    if (!Databases.TryGetValue(file, out var database))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
+                        database = new LiteDatabase(new ConnectionString { Filename = file }, new BsonMapper());
+                        Databases[file] = database;
+                    }
+                    return database;
                 }
-                return database;
             }
         }
     }
