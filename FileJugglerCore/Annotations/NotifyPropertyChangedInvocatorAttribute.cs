@@ -2,12 +2,9 @@ using System;
 
 namespace FileJugglerCore.Annotations
 {
-    /// <summary>Marks a method that raises PropertyChanged for the property named by its argument.</summary>
+    /// <summary>Marks a method that raises PropertyChanged for the property named by its argument (for analysis tools).</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
     {
-        public NotifyPropertyChangedInvocatorAttribute() { }
-        public NotifyPropertyChangedInvocatorAttribute(string parameterName) { ParameterName = parameterName; }
-        public string ParameterName { get; }
     }
 }

@@ -11,11 +11,6 @@ namespace FileJuggler.Controls
         public static readonly DependencyProperty PropertyNameProperty =
             DependencyProperty.RegisterAttached("PropertyName", typeof(string), typeof(GridViewSort), new UIPropertyMetadata(null));
 
-        public static string GetPropertyName(GridViewColumn column)
-        {
-            return (string)column.GetValue(PropertyNameProperty);
-        }
-
         public static void SetPropertyName(GridViewColumn column, string value)
         {
             column.SetValue(PropertyNameProperty, value);

@@ -9,8 +9,6 @@ namespace FileJuggler.ViewModels.RuleViewModels
 {
     public class TreeRuleGroupViewModel : TreeRuleItemViewModel
     {
-        private readonly RuleItemsCollectionMapper rulesToChildren;
-
         public TreeRuleGroupViewModel(RuleGroup ruleGroup, TreeViewItemViewModel parent, ViewModelServices viewModelServices) : base(ruleGroup, parent, viewModelServices)
         {
             RuleGroup = ruleGroup;
@@ -19,7 +17,7 @@ namespace FileJuggler.ViewModels.RuleViewModels
             {
                 Children.Add(CreateChild(ruleItem));
             }
-            rulesToChildren = new RuleItemsCollectionMapper(ruleGroup.Rules, Children);
+            var rulesToChildren = new RuleItemsCollectionMapper(ruleGroup.Rules, Children);
             rulesToChildren.CreateViewModel += CreateChild;
         }
 
