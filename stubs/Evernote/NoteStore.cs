@@ -63,8 +63,8 @@ namespace Evernote
         }
 
         // Creates a note in the given notebook (the default notebook when notebookGuid is null) with the file
-        // attached; returns the note's guid.
-        public string CreateNote(string authToken, string title, IEnumerable<string> tags, string notebookGuid, string attachedFile)
+        // attached.
+        public void CreateNote(string authToken, string title, IEnumerable<string> tags, string notebookGuid, string attachedFile)
         {
             Validate(authToken);
             var notebook = ReadNotebooks().FirstOrDefault(n => notebookGuid == null ? n.Default : n.Guid == notebookGuid)
@@ -75,7 +75,6 @@ namespace Evernote
             File.Copy(attachedFile, Path.Combine(resourceFolder, Path.GetFileName(attachedFile)));
             Write(Path.Combine(folder, notebook.Guid, noteGuid + ".txt"), "Note", ("Title", title), ("Tags", string.Join(", ", tags)),
                 ("Created", DateTime.Now.ToString("s")), ("Attachment", Path.Combine(noteGuid, Path.GetFileName(attachedFile))));
-            return noteGuid;
         }
 
         private void Validate(string authToken)
