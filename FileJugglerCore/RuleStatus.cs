@@ -14,9 +14,6 @@ namespace FileJugglerCore
     public class RuleStatus : INotifyPropertyChanged
     {
         private readonly Rule rule;
-        private RuleActivityStatus activityStatus;
-        private string activityStatusMessage = "Stopped";
-        private string actionStatusMessage = "";
         private int filesProcessed = -1;
 
         public RuleStatus(Rule rule)
@@ -26,9 +23,9 @@ namespace FileJugglerCore
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public RuleActivityStatus ActivityStatus => activityStatus;
-        public string ActivityStatusMessage => activityStatusMessage;
-        public string ActionStatusMessage => actionStatusMessage;
+        public RuleActivityStatus ActivityStatus { get; private set; }
+        public string ActivityStatusMessage { get; private set; } = "Stopped";
+        public string ActionStatusMessage { get; private set; } = "";
 
         /// <summary>The number of files the rule's state holds as processed.</summary>
         public int FilesProcessed
@@ -49,15 +46,15 @@ namespace FileJugglerCore
 
         internal void SetActivity(RuleActivityStatus status, string message)
         {
-            activityStatus = status;
-            activityStatusMessage = message;
+            ActivityStatus = status;
+            ActivityStatusMessage = message;
             OnPropertyChanged(nameof(ActivityStatus));
             OnPropertyChanged(nameof(ActivityStatusMessage));
         }
 
         internal void SetAction(string message)
         {
-            actionStatusMessage = message;
+            ActionStatusMessage = message;
             OnPropertyChanged(nameof(ActionStatusMessage));
         }
 

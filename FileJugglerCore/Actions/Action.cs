@@ -24,19 +24,18 @@ namespace FileJugglerCore.Actions
         {
             string folder = file.ReplaceVariables(targetDirectory);
             if (string.IsNullOrWhiteSpace(folder)) throw new InvalidOperationException("No target folder is set");
-            if (maintainSubfolderStructure && !string.IsNullOrEmpty(file.WatchDirectoryPath))
-            {
-                string relative = GetRelativePath(file.WatchDirectoryPath, file.FileInfo.DirectoryName);
-                if (relative.Length > 0) folder = Path.Combine(folder, relative);
-            }
-            return folder;
+            return Path.Combine(folder, GetSubfolder(file, maintainSubfolderStructure));
         }
 
-        /// <summary>The path of the file's folder below the watched folder, "" when it is the watched folder.</summary>
-        protected static string GetRelativePath(string baseFolder, string folder)
+        /// <summary>
+        /// The path of the file's folder below the watched folder when the subfolder structure is kept; "" when it is
+        /// not kept, the file was not found in a watched folder, or it is in the watched folder itself.
+        /// </summary>
+        protected static string GetSubfolder(RuleFileInformation file, bool maintainSubfolderStructure)
         {
-            string basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-            string fullFolder = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            if (!maintainSubfolderStructure || string.IsNullOrEmpty(file.WatchDirectoryPath)) return "";
+            string basePath = Path.GetFullPath(file.WatchDirectoryPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            string fullFolder = Path.GetFullPath(file.FileInfo.DirectoryName).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             if (fullFolder.Length > basePath.Length && fullFolder.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
             {
                 return fullFolder.Substring(basePath.Length + 1);

@@ -20,13 +20,7 @@ namespace FileJugglerCore.Actions
             string zipPath = file.ReplaceVariables(TargetZipFile);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(zipPath)));
 
-            string entryName = file.FileInfo.Name;
-            if (MaintainSubfolderStructure && !string.IsNullOrEmpty(file.WatchDirectoryPath))
-            {
-                string relative = GetRelativePath(file.WatchDirectoryPath, file.FileInfo.DirectoryName);
-                if (relative.Length > 0) entryName = Path.Combine(relative, entryName);
-            }
-            entryName = entryName.Replace('\\', '/');
+            string entryName = Path.Combine(GetSubfolder(file, MaintainSubfolderStructure), file.FileInfo.Name).Replace('\\', '/');
 
             using (var archive = ZipFile.Open(zipPath, ZipArchiveMode.Update))
             {
