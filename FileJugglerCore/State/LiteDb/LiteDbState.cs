@@ -9,22 +9,21 @@ namespace FileJugglerCore.State.LiteDb
     public abstract class LiteDbState
     {
         private readonly ILiteCollection<BsonDocument> collection;
+        private readonly BsonMapper mapper;
         private readonly string name;
 
         protected LiteDbState(LiteDatabase database, string name)
         {
-            Database = database;
+            mapper = database.Mapper;
             collection = database.GetCollection("state");
             this.name = name;
         }
-
-        protected LiteDatabase Database { get; }
 
         protected T Get<T>(string key, T defaultValue)
         {
             var document = collection.FindById(name);
             if (document == null || !document.ContainsKey(key)) return defaultValue;
-            return (T)Database.Mapper.Deserialize(typeof(T), document[key]);
+            return (T)mapper.Deserialize(typeof(T), document[key]);
         }
 
         protected void Set<T>(string key, T value)
@@ -32,7 +31,7 @@ namespace FileJugglerCore.State.LiteDb
             lock (collection)
             {
                 var document = collection.FindById(name) ?? new BsonDocument { ["_id"] = name };
-                document[key] = Database.Mapper.Serialize(typeof(T), value);
+                document[key] = mapper.Serialize(typeof(T), value);
                 collection.Upsert(document);
             }
         }
