@@ -265,6 +265,8 @@ namespace FileJugglerCore
                 if (checkState)
                 {
                     State.AddFile(original);
+                    // The file as the actions left it, so that the rule does not act on it again.
+                    if (current != null && current != original.FullName && File.Exists(current)) State.AddFile(Read(current));
                     Status.Reload();
                 }
                 Status.SetAction("Processed " + original.FileInfo.Name);

@@ -46,16 +46,20 @@ namespace FileJugglerCore.Actions
         /// <summary>
         /// Decides the path to write to when the target may exist: the target itself (Overwrite deletes
         /// the existing file), a numbered free name (AddNumber), or null to leave the file (Skip).
+        /// The source's own path is free for a move or rename; for a copy it is an existing target,
+        /// which Overwrite leaves as it is.
         /// </summary>
-        protected static string ResolveTarget(string target, TargetFileExistsHandling handling, string sourcePath, IFileJugglerLogger logger)
+        protected static string ResolveTarget(string target, TargetFileExistsHandling handling, string sourcePath, IFileJugglerLogger logger, bool copy = false)
         {
-            if (!File.Exists(target) || string.Equals(Path.GetFullPath(target), Path.GetFullPath(sourcePath), StringComparison.OrdinalIgnoreCase))
+            bool isSource = string.Equals(Path.GetFullPath(target), Path.GetFullPath(sourcePath), StringComparison.OrdinalIgnoreCase);
+            if (!File.Exists(target) || isSource && !copy)
             {
                 return target;
             }
             switch (handling)
             {
                 case TargetFileExistsHandling.Overwrite:
+                    if (isSource) return null;
                     File.Delete(target);
                     return target;
                 case TargetFileExistsHandling.Skip:

@@ -15,7 +15,7 @@ namespace FileJugglerCore.Actions
         {
             string folder = GetTargetFolder(file, TargetDirectory, MaintainSubfolderStructure);
             Directory.CreateDirectory(folder);
-            string target = ResolveTarget(Path.Combine(folder, file.FileInfo.Name), TargetFileExists, file.FullName, logger);
+            string target = ResolveTarget(Path.Combine(folder, file.FileInfo.Name), TargetFileExists, file.FullName, logger, true);
             if (target == null) return file.FullName;
             File.Copy(file.FullName, target, true);
             logger.Information("Copied to {target}", target);

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using FileJugglerCore.Log;
 using SharpCompress.Archives;
 using SharpCompress.Common;
+using SharpCompress.Readers;
 
 namespace FileJugglerCore.Actions
 {
@@ -28,9 +29,21 @@ namespace FileJugglerCore.Actions
             else
             {
                 Directory.CreateDirectory(folder);
-                using (var archive = ArchiveFactory.Open(file.FullName))
+                var options = new ExtractionOptions { ExtractFullPath = true, Overwrite = true };
+                // ArchiveFactory can't read compressed tar files (.tar.gz, .tgz, .tar.bz2, .tar.xz); the reader can.
+                if (ArchiveFactory.IsArchive(file.FullName, out var type) && type != ArchiveType.GZip)
                 {
-                    archive.WriteToDirectory(folder, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
+                    using (var archive = ArchiveFactory.Open(file.FullName))
+                    {
+                        archive.WriteToDirectory(folder, options);
+                    }
+                }
+                else
+                {
+                    using (var reader = ReaderFactory.Open(file.FullName))
+                    {
+                        reader.WriteAllToDirectory(folder, options);
+                    }
                 }
             }
             logger.Information("Extracted to {target}", folder);

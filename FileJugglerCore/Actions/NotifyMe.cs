@@ -17,7 +17,8 @@ namespace FileJugglerCore.Actions
         {
             string message = file.ReplaceVariables(Message);
             logger.Information("Notification: {message}", message);
-            Notification?.Invoke(this, new NotificationEventArgs(file.FileInfo.Name, message));
+            // A balloon can't show an empty text.
+            if (!string.IsNullOrEmpty(message)) Notification?.Invoke(this, new NotificationEventArgs(file.FileInfo.Name, message));
             return file.FullName;
         }
     }

@@ -10,6 +10,7 @@ namespace FileJugglerCore.State
     /// </summary>
     public class RuleState
     {
+        private static readonly object MappingLock = new object();
         private readonly Rule rule;
 
         public RuleState(Rule rule)
@@ -21,9 +22,13 @@ namespace FileJugglerCore.State
         {
             get
             {
-                var files = LiteDbDatabase.Current.GetCollection<ProcessedFile>("processedfiles");
-                files.EnsureIndex(f => f.Rule);
-                return files;
+                // The rules' threads would otherwise build LiteDB's mapping of ProcessedFile at the same time.
+                lock (MappingLock)
+                {
+                    var files = LiteDbDatabase.Current.GetCollection<ProcessedFile>("processedfiles");
+                    files.EnsureIndex(f => f.Rule);
+                    return files;
+                }
             }
         }
 

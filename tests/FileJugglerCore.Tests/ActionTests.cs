@@ -34,6 +34,17 @@ namespace FileJugglerCore.Tests
             Assert.Equal(expectedFiles.Split(','), Directory.GetFiles(Target).Select(Path.GetFileName).OrderBy(n => n));
         }
 
+        [Theory]
+        [InlineData(TargetFileExistsHandling.AddNumber, "a (2).txt,a.txt")]
+        [InlineData(TargetFileExistsHandling.Overwrite, "a.txt")]
+        public void CopyFileIntoItsOwnFolder(TargetFileExistsHandling handling, string expectedFiles)
+        {
+            string file = MakeFile("a.txt");
+            Run(file, new CopyFile { TargetDirectory = Watched, TargetFileExists = handling });
+            Assert.Equal(expectedFiles.Split(','), Directory.GetFiles(Watched).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal("content", File.ReadAllText(file));
+        }
+
         [Fact]
         public void ActionWithoutTargetFolderFailsAndStopsTheLaterActions()
         {
@@ -94,11 +105,19 @@ namespace FileJugglerCore.Tests
             {
                 writer.Write("y.txt", new MemoryStream(new byte[] { 121 }), DateTime.Now);
             }
+            string tarGz = Path.Combine(Watched, "other.tar.gz");
+            using (var stream = File.Create(tarGz))
+            using (var writer = SharpCompress.Writers.WriterFactory.Open(stream, SharpCompress.Common.ArchiveType.Tar, new SharpCompress.Writers.WriterOptions(SharpCompress.Common.CompressionType.GZip)))
+            {
+                writer.Write("z.txt", new MemoryStream(new byte[] { 122 }), DateTime.Now);
+            }
             Run(zip, new Extract(), new DeleteFile());
             Run(tar, new Extract());
+            Run(tarGz, new Extract());
             Assert.Equal("x", File.ReadAllText(Path.Combine(Watched, "pack", "inner", "x.txt")));
             Assert.False(File.Exists(zip));
             Assert.Equal("y", File.ReadAllText(Path.Combine(Watched, "pack (2)", "y.txt")));
+            Assert.Equal("z", File.ReadAllText(Path.Combine(Watched, "other.tar", "z.txt")));
         }
 
         [Fact]
@@ -144,6 +163,7 @@ namespace FileJugglerCore.Tests
             try
             {
                 Run(MakeFile("n.txt"), new NotifyMe { Message = "Got " + Token(PredefinedVariables.FileNameId) }, new WriteMessageToLog { Message = "Logged " + Token(PredefinedVariables.FileExtensionId) });
+                Run(MakeFile("empty.txt"), new NotifyMe { Message = "" });
             }
             finally
             {

@@ -117,7 +117,7 @@ namespace FileJugglerCore.Tests
             WaitFor(() => File.Exists(Path.Combine(target, "drop.txt")));
             WaitFor(() => processed == file);
             Assert.True(File.Exists(Path.Combine(Watched, "other.txt")));
-            Assert.Equal(1, rule.Status.FilesProcessed);
+            Assert.Equal(2, rule.Status.FilesProcessed); // where the file was found and where the move left it
             Controller.Stop();
             Assert.Equal(RuleActivityStatus.Stopped, rule.Status.ActivityStatus);
         }
@@ -167,6 +167,19 @@ namespace FileJugglerCore.Tests
             Assert.Equal(2, Directory.GetFiles(target).Length);
             rule.State.ClearFiles();
             Assert.Equal(0, rule.State.Count);
+        }
+
+        [Fact]
+        public void RenamedFileIsNotProcessedAgain()
+        {
+            MakeFile("invoice.txt");
+            var rule = MakeRule(NameContains("invoice"), new RenameFile { To = Token(PredefinedVariables.FileNameId) + "-done" });
+            rule.WatchDirectories[0].Interval = 1;
+            Controller.SaveConfiguration();
+            Controller.Start();
+            WaitFor(() => File.Exists(Path.Combine(Watched, "invoice-done.txt")));
+            System.Threading.Thread.Sleep(2500);
+            Assert.Equal(new[] { "invoice-done.txt" }, Directory.GetFiles(Watched).Select(Path.GetFileName));
         }
 
         [Fact]
