@@ -27,6 +27,7 @@ namespace FileJugglerCore
         private ConcurrentDictionary<string, bool> queued;
         private ConcurrentDictionary<string, long> notMatching;
         private CancellationTokenSource stopping;
+        private int configurationErrorReported;
 
         public Guid RuleId { get; set; } = Guid.NewGuid();
         public bool Enabled { get; set; }
@@ -39,6 +40,12 @@ namespace FileJugglerCore
 
         [BsonIgnore]
         public RuleStatus Status => status ?? (status = new RuleStatus(this));
+
+        /// <summary>
+        /// Raised, with the rule as sender, when a setting keeps the rule from working (a watched folder that
+        /// does not exist, an action without its setting): once per start of the rule, possibly off the UI thread.
+        /// </summary>
+        public static event EventHandler<string> ConfigurationError;
 
         /// <summary>Raised on the processing thread after a file was processed.</summary>
         public event EventHandler<FileProcessEventArgs> FileProcessed;
@@ -130,11 +137,12 @@ namespace FileJugglerCore
             queued = new ConcurrentDictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             notMatching = new ConcurrentDictionary<string, long>(StringComparer.OrdinalIgnoreCase);
             stopping = new CancellationTokenSource();
+            configurationErrorReported = 0;
             var currentQueue = queue;
             var token = stopping.Token;
             Task.Factory.StartNew(() => ProcessQueue(currentQueue, token), TaskCreationOptions.LongRunning);
             monitors = WatchDirectories.Where(w => !string.IsNullOrEmpty(w.Path))
-                .Select(w => new DirectoryMonitor(w, path => Enqueue(currentQueue, path, w), Logger)).ToList();
+                .Select(w => new DirectoryMonitor(w, path => Enqueue(currentQueue, path, w), Logger, ReportConfigurationError)).ToList();
             foreach (var monitor in monitors) monitor.Start();
             Status.SetActivity(RuleActivityStatus.Waiting, "Watching " + monitors.Count + (monitors.Count == 1 ? " folder" : " folders"));
             Logger.Debug("Rule {description} started", Description);
@@ -258,6 +266,7 @@ namespace FileJugglerCore
                     {
                         logger.Error(ex, "Action {action} failed: {error}", action.GetType().Name, ex.Message);
                         Status.SetActivity(RuleActivityStatus.Error, "Action " + action.GetType().Name + " failed: " + ex.Message);
+                        if (ex is Actions.ActionConfigurationException) ReportConfigurationError(ex.Message);
                         break;
                     }
                 }
@@ -282,6 +291,11 @@ namespace FileJugglerCore
                 logger.Error(ex, "Could not process file {file}: {error}", path, ex.Message);
                 Status.SetActivity(RuleActivityStatus.Error, ex.Message);
             }
+        }
+
+        private void ReportConfigurationError(string message)
+        {
+            if (Interlocked.Exchange(ref configurationErrorReported, 1) == 0) ConfigurationError?.Invoke(this, message);
         }
 
         private class QueuedFile

@@ -105,6 +105,7 @@ namespace FileJuggler
             if (actionType == MessageClickActionTypes.ConfigurationError && configurationErrorRule != null)
             {
                 var window = (MainWindow)Application.Current.MainWindow;
+                window.Show();
                 window.ShowRule(configurationErrorRule);
             }
             if (actionType == MessageClickActionTypes.UpdateInfo)

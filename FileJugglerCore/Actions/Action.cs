@@ -23,7 +23,7 @@ namespace FileJugglerCore.Actions
         protected static string GetTargetFolder(RuleFileInformation file, string targetDirectory, bool maintainSubfolderStructure)
         {
             string folder = file.ReplaceVariables(targetDirectory);
-            if (string.IsNullOrWhiteSpace(folder)) throw new InvalidOperationException("No target folder is set");
+            if (string.IsNullOrWhiteSpace(folder)) throw new ActionConfigurationException("No target folder is set");
             return Path.Combine(folder, GetSubfolder(file, maintainSubfolderStructure));
         }
 
@@ -109,6 +109,14 @@ namespace FileJugglerCore.Actions
                 if (watched == null) break;
                 folder = folder.Parent;
             }
+        }
+    }
+
+    /// <summary>An action can't run for want of its setting; the rule reports it as a configuration error.</summary>
+    public class ActionConfigurationException : InvalidOperationException
+    {
+        public ActionConfigurationException(string message) : base(message)
+        {
         }
     }
 

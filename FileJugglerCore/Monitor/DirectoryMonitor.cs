@@ -14,11 +14,13 @@ namespace FileJugglerCore.Monitor
         private readonly WatchDirectory watchDirectory;
         private readonly Action<string> fileFound;
         private readonly IFileJugglerLogger logger;
+        private readonly Action<string> configurationError;
         private FileSystemWatcher watcher;
         private Timer timer;
 
-        public DirectoryMonitor(WatchDirectory watchDirectory, Action<string> fileFound, IFileJugglerLogger logger)
+        public DirectoryMonitor(WatchDirectory watchDirectory, Action<string> fileFound, IFileJugglerLogger logger, Action<string> configurationError)
         {
+            this.configurationError = configurationError;
             this.watchDirectory = watchDirectory;
             this.fileFound = fileFound;
             this.logger = logger;
@@ -29,6 +31,7 @@ namespace FileJugglerCore.Monitor
             if (!Directory.Exists(watchDirectory.Path))
             {
                 logger.Warning("Watched folder {folder} does not exist", watchDirectory.Path);
+                configurationError("Watched folder " + watchDirectory.Path + " does not exist");
             }
             if (watchDirectory.Interval > 0)
             {

@@ -49,7 +49,18 @@ namespace FileJugglerCore.Tests
         public void ActionWithoutTargetFolderFailsAndStopsTheLaterActions()
         {
             string file = MakeFile("a.txt");
-            Run(file, new SortInFolders(), new DeleteFile());
+            var reported = new System.Collections.Generic.List<string>();
+            EventHandler<string> handler = (s, message) => reported.Add(message);
+            Rule.ConfigurationError += handler;
+            try
+            {
+                MakeRule(NameContains(""), new SortInFolders(), new DeleteFile()).RunOnce(new[] { file, MakeFile("b.txt") }).Wait();
+            }
+            finally
+            {
+                Rule.ConfigurationError -= handler;
+            }
+            Assert.Equal(new[] { "No target folder is set" }, reported);
             Assert.True(File.Exists(file));
             Assert.Empty(Directory.GetDirectories(Path.GetDirectoryName(file)));
         }

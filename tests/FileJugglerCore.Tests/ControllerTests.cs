@@ -123,6 +123,27 @@ namespace FileJugglerCore.Tests
         }
 
         [Fact]
+        public void RuleWithMissingWatchedFolderReportsConfigurationError()
+        {
+            var missing = MakeRule(NameContains("x"), new DeleteFile());
+            missing.WatchDirectories[0].Path = Path.Combine(Root, "missing");
+            MakeRule(NameContains("x"), new DeleteFile());
+            Controller.SaveConfiguration();
+            var reported = new System.Collections.Generic.List<object>();
+            EventHandler<string> handler = (s, message) => reported.Add(s);
+            Rule.ConfigurationError += handler;
+            try
+            {
+                Controller.Start();
+            }
+            finally
+            {
+                Rule.ConfigurationError -= handler;
+            }
+            Assert.Same(missing, Assert.Single(reported));
+        }
+
+        [Fact]
         public void RuleRemovedOrDisabledStopsWhenSaved()
         {
             var removed = MakeRule(NameContains("x"), new DeleteFile());

@@ -20,7 +20,7 @@ namespace FileJugglerCore.Actions.Evernote
             string authToken = Controller.EvernoteAuthToken;
             if (string.IsNullOrEmpty(authToken))
             {
-                throw new InvalidOperationException("File Juggler is not authorized to create Evernote notes: sign in to Evernote in the action's settings");
+                throw new ActionConfigurationException("File Juggler is not authorized to create Evernote notes: sign in to Evernote in the action's settings");
             }
             var tags = (Tags ?? "").Split(',').Select(t => t.Trim()).Where(t => t.Length > 0).ToList();
             new NoteStore(EvernoteConfiguration.NoteStoreFolder).CreateNote(authToken, file.FileInfo.Name, tags, NotebookGuid, file.FullName);

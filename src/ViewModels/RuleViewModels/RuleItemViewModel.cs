@@ -2,7 +2,7 @@
  * Base of the detail view models that a rule or group tab edits. Edits go straight to the rule
  * item and set Modified; Save asks, through the dispatcher, for the configuration to be saved, and
  * Close asks for the tab to be closed. Closing with unsaved edits (the tab's "No" to saving) puts
- * back the rule item as it was last saved.
+ * back the rule item as it was last saved and saves it, since another save may have written the edits.
  */
 using FileJugglerCore;
 
@@ -62,6 +62,7 @@ namespace FileJuggler.ViewModels.RuleViewModels
             if (Modified)
             {
                 Restore(saved);
+                viewModelServices.MessageDispatcher.RequestSaveRuleItem(this);
             }
             viewModelServices.MessageDispatcher.RequestCloseRuleItem(this, this);
         }
