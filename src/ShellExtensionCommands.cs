@@ -11,20 +11,21 @@ namespace FileJuggler
     {
         private static String commandFile;
 
-        public static void RunShellExtensionCommands()
+        /// <summary>Runs the command the shell extension left; false when none was left.</summary>
+        public static bool RunShellExtensionCommands()
         {
             commandFile = Path.Combine(CoreConfig.Instance.ConfigurationPath, "ShellExtCommand.dat");
 
             if (!File.Exists(commandFile))
             {
-                return;
+                return false;
             }
 
             string content = File.ReadAllText(commandFile);
 
             if (String.IsNullOrWhiteSpace(content))
             {
-                return;
+                return false;
             }
 
             content = content.TrimEnd(';');
@@ -32,32 +33,37 @@ namespace FileJuggler
 
             if (commandSections.Length < 1)
             {
-                return;
+                return false;
             }
 
             if (commandSections[0] == "RunRule" && commandSections.Length >= 3)
             {
                 RunRuleInFolder(commandSections);
                 DeleteCommandFile();
+                return true;
             }
 
             if (commandSections[0] == "CreateRule" && commandSections.Length >= 2)
             {
                 CreateRuleHere(commandSections);
                 DeleteCommandFile();
+                return true;
             }
 
             if (commandSections[0] == "CreateRuleFromFiles" && commandSections.Length >= 2)
             {
                 CreateRuleFromFiles(commandSections);
                 DeleteCommandFile();
+                return true;
             }
 
             if (commandSections[0] == "RunRuleOnFiles" && commandSections.Length >= 3)
             {
                 RunRuleOnFiles(commandSections);
                 DeleteCommandFile();
+                return true;
             }
+            return false;
         }
 
         private static void DeleteCommandFile()
