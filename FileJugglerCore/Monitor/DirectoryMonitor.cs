@@ -20,10 +20,10 @@ namespace FileJugglerCore.Monitor
 
         public DirectoryMonitor(WatchDirectory watchDirectory, Action<string> fileFound, IFileJugglerLogger logger, Action<string> configurationError)
         {
-            this.configurationError = configurationError;
             this.watchDirectory = watchDirectory;
             this.fileFound = fileFound;
             this.logger = logger;
+            this.configurationError = configurationError;
         }
 
         public void Start()
