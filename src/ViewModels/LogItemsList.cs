@@ -15,6 +15,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using FileJugglerCore;
+using FileJugglerCore.ExceptionReporting;
 using FileJugglerCore.Log;
 using LiteDB;
 
@@ -105,7 +106,12 @@ namespace FileJuggler.ViewModels
 		private void SearchWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// Count is announced in the completion handler, which BackgroundWorker runs on the
-			// thread that started it, only after the query has finished.
+			// thread that started it, only after the query has finished. A failed query is
+			// reported, not passed over as an empty result.
+			if (e.Error != null)
+			{
+				new ExceptionReporter().ReportException(e.Error, false, false);
+			}
 			this.OnPropertyChanged("Count");
 			this.CollectionChanged?.Invoke(this,
 				new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -210,6 +216,12 @@ namespace FileJuggler.ViewModels
 		private void ReadPageWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			this.Loading = false;
+			// A failed read is reported, and raises no Reset, since its rows were not read.
+			if (e.Error != null)
+			{
+				new ExceptionReporter().ReportException(e.Error, false, false);
+				return;
+			}
 			// The Reset makes bound views request their rows again, and these are now served from
 			// the cache.
 			this.CollectionChanged?.Invoke(this,

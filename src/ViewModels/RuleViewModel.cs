@@ -76,6 +76,28 @@ namespace FileJuggler.ViewModels
                 Rule oldRule = (Rule)rule.Clone();
                 rule = value;
 
+                // The bound lists are rebuilt from the new rule, so that their handlers write
+                // later edits into the items they show.
+                watchDirectories = new BindingList<WatchDirectoryViewModel>();
+                foreach (WatchDirectory lwd in rule.WatchDirectories)
+                {
+                    watchDirectories.Add(new WatchDirectoryViewModel(lwd));
+                }
+                watchDirectories.ListChanged += new ListChangedEventHandler(this.WatchDirectoriesChanged);
+                condition = null;
+                if (rule.Condition != null)
+                {
+                    condition = new BindingList<BaseConditionViewModel>();
+                    condition.Add(new BaseConditionViewModel(null, rule.Condition));
+                    condition.ListChanged += new ListChangedEventHandler(this.ConditionChanged);
+                }
+                actions = new BindingList<BaseActionViewModel>();
+                foreach (FileJugglerCore.Actions.BaseAction action in rule.Actions)
+                {
+                    actions.Add(new BaseActionViewModel(action));
+                }
+                actions.ListChanged += new ListChangedEventHandler(this.ActionsChanged);
+
                 if (rule.Description != oldRule.Description)
                 {
                     OnPropertyChanged("Description");
@@ -172,10 +194,10 @@ namespace FileJuggler.ViewModels
         {
             if (e.ListChangedType == ListChangedType.ItemAdded)
             {
-                // The bound list and rule.WatchDirectories are kept parallel index for index. On
-                // ItemDeleted the item is already gone from the bound list, so only its index is
-                // used.
-                rule.WatchDirectories.Add(watchDirectories[e.NewIndex].WatchDirectory);
+                // The bound list and rule.WatchDirectories are kept parallel index for index, so the
+                // new item goes in at its own index. On ItemDeleted the item is already gone from
+                // the bound list, so only its index is used.
+                rule.WatchDirectories.Insert(e.NewIndex, watchDirectories[e.NewIndex].WatchDirectory);
             }
             else if (e.ListChangedType == ListChangedType.ItemDeleted)
             {
@@ -246,7 +268,7 @@ namespace FileJuggler.ViewModels
             {
                 // Mirrors the watch directory handling. Action edits do not raise
                 // MonitoredFilesChanged.
-                rule.Actions.Add(actions[e.NewIndex].Action);
+                rule.Actions.Insert(e.NewIndex, actions[e.NewIndex].Action);
             }
             else if (e.ListChangedType == ListChangedType.ItemDeleted)
             {

@@ -72,7 +72,7 @@ namespace FileJuggler.ViewModels.Conditions
                             RegisteredConditionsDropdown.RemoveAt(i);
                         }
                     }
-                    RegisteredConditionsDropdown.Insert(RegisteredConditionsDropdown.Count - 1, newSelectedCondition);
+                    RegisteredConditionsDropdown.Insert(RegisteredConditionsDropdown.IndexOf(RegisteredConditionsDropdown.First(c => c is OtherVariableConditionViewModel)), newSelectedCondition);
                 }
             }
             else

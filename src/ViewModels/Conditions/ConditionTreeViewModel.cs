@@ -129,7 +129,7 @@ namespace FileJuggler.ViewModels.Conditions
                 // The chosen type is written into the core condition; a null value throws after
                 // the field is set.
                 fileType.FileTypeSelected = value.Type;
-                OnPropertyChanged("TypeIs");
+                OnPropertyChanged("FileTypeSelected");
             }
         }
         #endregion     

@@ -59,7 +59,7 @@ namespace FileJuggler.ViewModels.Conditions
             {
                 fileFileTypeItem = value;
                 fileType.FileTypeSelected = value.Type;
-                OnPropertyChanged("TypeIs");
+                OnPropertyChanged(nameof(FileTypeSelected));
             }
         }
     }

@@ -87,6 +87,7 @@ namespace FileJuggler.ViewModels.Variables
                     variable.Dictionary.Clear();
                     foreach (var dictionaryItemViewModel in Dictionary)
                     {
+                        dictionaryItemViewModel.PropertyChanged -= DictionaryItemPropertyChanged;
                         dictionaryItemViewModel.PropertyChanged += DictionaryItemPropertyChanged;
                         variable.Dictionary.Add(dictionaryItemViewModel.GetDictionaryItem());
                     }
