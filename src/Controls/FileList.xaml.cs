@@ -141,6 +141,7 @@ namespace FileJuggler.Controls
         {
             if (DataContext == null)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -155,11 +156,13 @@ namespace FileJuggler.Controls
             var rule = (RuleViewModel)DataContext;
             if (rule.WatchDirectories.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
             if (rule.Condition.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -172,6 +175,7 @@ namespace FileJuggler.Controls
             condition = rule.Condition[0].Condition;
             if (condition is ConditionList && (condition as ConditionList).Conditions.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
