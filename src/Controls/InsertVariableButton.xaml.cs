@@ -62,9 +62,9 @@ namespace FileJuggler.Controls
             if (selectVariableWindow.SelectedVariable != null)
             {
                 TargetVariableTextBox.InsertVariable(selectVariableWindow.SelectedVariable);
-
-                SelectVariableWindowOpenChanged?.Invoke(this, false);
             }
+
+            SelectVariableWindowOpenChanged?.Invoke(this, false);
         }
 
         // HACK to enable the validation after closing the variable WIndow

@@ -166,6 +166,7 @@ namespace FileJuggler.Controls
 
             if (!windowOpen && !isShortened && !pathTextBox.InnerRichTextBox.IsFocused)
             {
+                DirectoryPath = pathTextBox.Text;
                 pathTextBox.Text = ShortenFolderPath(DirectoryPath);
                 isShortened = true;
             } 
