@@ -138,7 +138,7 @@ namespace FileJuggler.Controls
 			{
 				// Blocks until the user drops or cancels. During that time OnDragEnter and
 				// OnDragOver fill targetTreeViewItem, targetList and DropPosition.
-				DragDrop.DoDragDrop(dragParameters.TreeViewItem, dragParameters.Data, DragDropEffects.Move);
+				DragDropEffects dropEffects = DragDrop.DoDragDrop(dragParameters.TreeViewItem, dragParameters.Data, DragDropEffects.Move);
 
 				// Set item to not-dragged
 				if (dragParameters.Data.GetDataPresent(typeof(TreeViewItemViewModel)))
@@ -152,9 +152,10 @@ namespace FileJuggler.Controls
 					// Remove the dragged-over visual effect
 					this.RemoveCurrentDragAdorner();
 
-					// A move happens only if the last drag event left a valid target. An invalid
-					// target sets targetTreeViewItem to null, which skips the move.
-					if (this.targetTreeViewItem != null && this.targetList != null && item != null)
+					// A move happens only if the item was dropped (not cancelled or released outside
+					// the tree) and the last drag event left a valid target. An invalid target sets
+					// targetTreeViewItem to null, which skips the move.
+					if (dropEffects != DragDropEffects.None && this.targetTreeViewItem != null && this.targetList != null && item != null)
 					{
 						TreeViewItemViewModel targetTreeViewItemViewModel = (TreeViewItemViewModel)this.targetTreeViewItem.DataContext;
 
