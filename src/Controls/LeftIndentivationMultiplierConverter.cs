@@ -28,7 +28,7 @@ namespace FileJuggler.Controls
         private TreeViewItem GetParent(TreeViewItem item)
         {
             DependencyObject parent = VisualTreeHelper.GetParent(item);
-            while (!(parent is TreeViewItem || parent is TreeView))
+            while (parent != null && !(parent is TreeViewItem || parent is TreeView))
                 parent = VisualTreeHelper.GetParent(parent);
             return parent as TreeViewItem;
         }
