@@ -310,6 +310,10 @@ namespace FileJuggler.Controls
             else
             {
                 UpdateListFromQueue();
+                if (runWorkerCompletedEventArgs.Error != null)
+                {
+                    MessageBox.Show("Could not list all matching files \r\n\r\n" + runWorkerCompletedEventArgs.Error.Message, "Files", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             Cursor = Cursors.Arrow;
