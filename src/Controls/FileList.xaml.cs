@@ -112,15 +112,27 @@ namespace FileJuggler.Controls
 
         void FileListDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldRuleViewModel = e.OldValue as RuleViewModel;
+            if (oldRuleViewModel != null)
+            {
+                oldRuleViewModel.Rule.FileProcessed -= RuleFileProcessed;
+                oldRuleViewModel.MonitoredFilesChanged -= RuleMonitoredFilesChanged;
+            }
+
             if (DataContext != null)
             {
                 ruleViewModel = (RuleViewModel)DataContext;
 
                 // HACK: This can't to in WPF pattern because using events. Could make this better by checking when mediator is set up?
                 ruleViewModel.Rule.FileProcessed += RuleFileProcessed;
-                ruleViewModel.MonitoredFilesChanged += (o, args) => Update();
+                ruleViewModel.MonitoredFilesChanged += RuleMonitoredFilesChanged;
                 Update();
             }
+        }
+
+        private void RuleMonitoredFilesChanged(object sender, EventArgs e)
+        {
+            Update();
         }
 
         private void Update()
