@@ -228,13 +228,23 @@ namespace FileJuggler.Controls
         {
             var variableTextBox = dependencyObject as VariableTextBox;
 
+            var oldVariables = dependencyPropertyChangedEventArgs.OldValue as ObservableCollection<VariableViewModel>;
+            if (variableTextBox != null && oldVariables != null)
+            {
+                oldVariables.CollectionChanged -= variableTextBox.VariablesCollectionChanged;
+            }
+
             if (variableTextBox?.Variables != null)
             {
                 variableTextBox.UpdateFlowDocumentFromText();
 
-                variableTextBox.Variables.CollectionChanged += (sender, args) =>
-                    VariablesOnCollectionChanged(sender, args, variableTextBox);
+                variableTextBox.Variables.CollectionChanged += variableTextBox.VariablesCollectionChanged;
             }
+        }
+
+        private void VariablesCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            VariablesOnCollectionChanged(sender, args, this);
         }
 
         private static void VariablesOnCollectionChanged(
