@@ -1,5 +1,6 @@
 namespace FileJuggler.Controls
 {
+    using System.ComponentModel;
     using System.IO;
     using System.Windows;
     using System.Windows.Controls;
@@ -27,7 +28,9 @@ namespace FileJuggler.Controls
 
             if (variableViewModel != null)
             {
-                variableViewModel.PropertyChanged += (sender, args) => UpdatePreview();
+                PropertyChangedEventHandler updatePreview = (sender, args) => UpdatePreview();
+                variableViewModel.PropertyChanged += updatePreview;
+                Closed += (sender, args) => variableViewModel.PropertyChanged -= updatePreview;
             }
         }
 
