@@ -161,6 +161,7 @@ namespace FileJuggler.Controls.Variables.Elements
         private static void ElementsPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
             var patternTextBox = (PatternTextBox)dependencyObject;
+            patternTextBox.ButtonContextMenu.Items.Clear();
             foreach (var pair in (Dictionary<string, string>) dependencyPropertyChangedEventArgs.NewValue)
             {
                 var menuItem = new ElementMenuItem
