@@ -175,6 +175,7 @@ namespace FileJuggler.Controls
             }
 
             ImageSource imageSource = IconReader.ToImageSource(icon);
+            icon.Dispose();
 
             if (imageSource.Width > 20)
             {
