@@ -322,7 +322,7 @@ namespace FileJuggler.Controls
 			if (this.dragOverAdorner == null || !object.ReferenceEquals(this.dragOverAdorner.AdornedElement, this.targetTreeViewItem))
 			{
 				this.RemoveCurrentDragAdorner();
-				this.dragOverAdorner = new RuleTreeViewDragAdorner(this.targetTreeViewItem);
+				this.dragOverAdorner = new RuleTreeViewDragAdorner(this.targetTreeViewItem) { AdornerPosition = this.DropPosition };
 				AdornerLayer layer = AdornerLayer.GetAdornerLayer(this.targetTreeViewItem);
 				layer.Add(this.dragOverAdorner);
 
