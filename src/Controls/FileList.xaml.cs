@@ -112,15 +112,27 @@ namespace FileJuggler.Controls
 
         void FileListDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldRuleViewModel = e.OldValue as RuleViewModel;
+            if (oldRuleViewModel != null)
+            {
+                oldRuleViewModel.Rule.FileProcessed -= RuleFileProcessed;
+                oldRuleViewModel.MonitoredFilesChanged -= RuleMonitoredFilesChanged;
+            }
+
             if (DataContext != null)
             {
                 ruleViewModel = (RuleViewModel)DataContext;
 
                 // HACK: This can't to in WPF pattern because using events. Could make this better by checking when mediator is set up?
                 ruleViewModel.Rule.FileProcessed += RuleFileProcessed;
-                ruleViewModel.MonitoredFilesChanged += (o, args) => Update();
+                ruleViewModel.MonitoredFilesChanged += RuleMonitoredFilesChanged;
                 Update();
             }
+        }
+
+        private void RuleMonitoredFilesChanged(object sender, EventArgs e)
+        {
+            Update();
         }
 
         private void Update()
@@ -141,6 +153,7 @@ namespace FileJuggler.Controls
         {
             if (DataContext == null)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -155,11 +168,13 @@ namespace FileJuggler.Controls
             var rule = (RuleViewModel)DataContext;
             if (rule.WatchDirectories.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
             if (rule.Condition.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -172,6 +187,7 @@ namespace FileJuggler.Controls
             condition = rule.Condition[0].Condition;
             if (condition is ConditionList && (condition as ConditionList).Conditions.Count == 0)
             {
+                Cursor = Cursors.Arrow;
                 return;
             }
 
@@ -306,6 +322,10 @@ namespace FileJuggler.Controls
             else
             {
                 UpdateListFromQueue();
+                if (runWorkerCompletedEventArgs.Error != null)
+                {
+                    MessageBox.Show("Could not list all matching files \r\n\r\n" + runWorkerCompletedEventArgs.Error.Message, "Files", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
 
             Cursor = Cursors.Arrow;
