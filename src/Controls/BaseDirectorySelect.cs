@@ -166,6 +166,7 @@ namespace FileJuggler.Controls
 			}
 
 			var imageSource = IconReader.ToImageSource(icon);
+			icon.Dispose();
 			if (imageSource.Width > 20)
 			{
 				var rect = new Rect{X = 0, Y = 0, Width = 20, Height = 20};

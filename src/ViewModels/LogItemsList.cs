@@ -14,8 +14,8 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows;
 using FileJugglerCore;
-using FileJugglerCore.ExceptionReporting;
 using FileJugglerCore.Log;
 using LiteDB;
 
@@ -107,10 +107,10 @@ namespace FileJuggler.ViewModels
 		{
 			// Count is announced in the completion handler, which BackgroundWorker runs on the
 			// thread that started it, only after the query has finished. A failed query is
-			// reported, not passed over as an empty result.
+			// shown, not passed over as an empty result.
 			if (e.Error != null)
 			{
-				new ExceptionReporter().ReportException(e.Error, false, false);
+				MessageBox.Show("Could not search the log \r\n\r\n" + e.Error.Message, "Log", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 			this.OnPropertyChanged("Count");
 			this.CollectionChanged?.Invoke(this,
@@ -216,10 +216,10 @@ namespace FileJuggler.ViewModels
 		private void ReadPageWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			this.Loading = false;
-			// A failed read is reported, and raises no Reset, since its rows were not read.
+			// A failed read is shown, and raises no Reset, since its rows were not read.
 			if (e.Error != null)
 			{
-				new ExceptionReporter().ReportException(e.Error, false, false);
+				MessageBox.Show("Could not read the log \r\n\r\n" + e.Error.Message, "Log", MessageBoxButton.OK, MessageBoxImage.Error);
 				return;
 			}
 			// The Reset makes bound views request their rows again, and these are now served from
