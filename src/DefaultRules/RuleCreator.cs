@@ -309,9 +309,9 @@ namespace FileJuggler.DefaultRules
                     }
                 }
 
-                if (segmentLength == fileName.Length && segmentLength > 0)
+                if (segmentLength > 1)
                 {
-                    segments.Add(fileName);
+                    segments.Add(fileName.Substring(segmentStart, segmentLength));
                 }
 
 
