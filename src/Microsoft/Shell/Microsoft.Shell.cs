@@ -15,7 +15,7 @@ namespace Microsoft.Shell
     {
         #region Methods
 
-        [DllImport("shell32.dll", EntryPoint = "CommandLineToArgvW", CharSet = CharSet.Unicode)]
+        [DllImport("shell32.dll", EntryPoint = "CommandLineToArgvW", CharSet = CharSet.Unicode, SetLastError = true)]
         static extern IntPtr _CommandLineToArgvW([MarshalAs(UnmanagedType.LPWStr)] String cmdLine, out Int32 numArgs);
 
         [DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = true)]
