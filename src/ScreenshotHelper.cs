@@ -78,12 +78,14 @@ namespace FileJuggler
         #region Events
         private void StartButton1Click(object sender, RoutedEventArgs routedEventArgs)
         {
+            if (backgroundWorker.IsBusy) return;
             twoX = false;
             backgroundWorker.RunWorkerAsync();
         }
 
 	    private void StartButton2Click(object sender, RoutedEventArgs routedEventArgs)
 	    {
+		    if (backgroundWorker.IsBusy) return;
 			twoX = true;
 		    backgroundWorker.RunWorkerAsync();
 	    }
