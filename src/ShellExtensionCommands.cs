@@ -84,7 +84,7 @@ namespace FileJuggler
                 {
                     Rule newRule = (Rule)rule.Clone();
                     newRule.WatchDirectories.Clear();
-                    newRule.RuleId = new Guid();
+                    newRule.RuleId = Guid.NewGuid();
 
                     for (int i = 2; i < command.Length; i++)
                     {
@@ -183,7 +183,7 @@ namespace FileJuggler
 
                     Rule newRule = (Rule)rule.Clone();
                     newRule.WatchDirectories.Clear();
-                    newRule.RuleId = new Guid();
+                    newRule.RuleId = Guid.NewGuid();
 
                     newRule.RunOnce(files);
                     break;
