@@ -20,26 +20,32 @@ namespace FileJuggler
 
         public static void SetAutoStart()
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RunLocation);
-            rk?.SetValue(KeyName, AssemblyLocation);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RunLocation))
+            {
+                rk?.SetValue(KeyName, AssemblyLocation);
+            }
         }
 
         public static bool IsAutoStartEnabled()
         {
-            RegistryKey rk = Registry.CurrentUser.OpenSubKey(RunLocation);
-            var startLocation = (String)rk?.GetValue(KeyName);
-            if (startLocation == null)
+            using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(RunLocation))
             {
-                return false;
-            }
+                var startLocation = (String)rk?.GetValue(KeyName);
+                if (startLocation == null)
+                {
+                    return false;
+                }
 
-            return startLocation == AssemblyLocation;
+                return startLocation == AssemblyLocation;
+            }
         }
 
         public static void UnSetAutoStart()
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RunLocation);
-            rk?.DeleteValue(KeyName);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RunLocation))
+            {
+                rk?.DeleteValue(KeyName);
+            }
         }
 
     }
