@@ -80,20 +80,16 @@ namespace FileJuggler
                 request.ContentLength = byteArray.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
 
-                Stream requestStream = request.GetRequestStream();
-                requestStream.Write(byteArray, 0, byteArray.Length);
-                requestStream.Close();
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(byteArray, 0, byteArray.Length);
+                }
 
-                WebResponse response = request.GetResponse();
-
-                requestStream = response.GetResponseStream();
-                StreamReader reader = new StreamReader(requestStream);
-
-                reader.ReadToEnd();
-
-                reader.Close();
-                requestStream.Close();
-                response.Close();
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    reader.ReadToEnd();
+                }
 
                 doWorkEventArgs.Result = true;
             }
