@@ -67,8 +67,11 @@ namespace FileJuggler
 
         public static ImageSource ToImageSource( Icon icon )
         {
-            Bitmap bitmap = icon.ToBitmap();
-            IntPtr hBitmap = bitmap.GetHbitmap();
+            IntPtr hBitmap;
+            using (Bitmap bitmap = icon.ToBitmap())
+            {
+                hBitmap = bitmap.GetHbitmap();
+            }
 
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
