@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
 using FileJugglerCore;
+using FileJugglerCore.ExceptionReporting;
 using Application = System.Windows.Application;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
 
@@ -65,8 +66,8 @@ namespace FileJuggler
         }
 
         /// <summary>
-        /// Exceptions thrown by subscribers are caught and dropped here, so they do not propagate
-        /// out of this menu callback.
+        /// Exceptions thrown by subscribers are caught and reported to the log here, so they do not
+        /// propagate out of this menu callback.
         /// </summary>
         private void OnCloseClick(object sender, EventArgs e)
         {
@@ -74,14 +75,14 @@ namespace FileJuggler
             {
                 CloseClick?.Invoke(this, e);
             }
-            catch (Exception )
+            catch (Exception exception)
             {
-
+                new ExceptionReporter().ReportException(exception, false, false);
             }
         }
 
         /// <summary>
-        /// Subscriber exceptions are swallowed here for the same reason as in OnCloseClick.
+        /// Subscriber exceptions are caught and reported here for the same reason as in OnCloseClick.
         /// </summary>
         private void OnMouseClick(object sender, MouseEventArgs e)
         {
@@ -91,7 +92,7 @@ namespace FileJuggler
             }
             catch (Exception e2)
             {
-
+                new ExceptionReporter().ReportException(e2, false, false);
             }
         }
 
