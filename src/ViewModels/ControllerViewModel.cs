@@ -78,9 +78,8 @@ namespace FileJuggler.ViewModels
             Rules = new ObservableCollection<TreeViewItemViewModel>();
             foreach (var ruleItem in Controller.RuleItems)
             {
-                // Top-level items get tree view models with no parent; the cast is needed because
-                // Rules holds the TreeViewItemViewModel base type.
-                Rules.Add((TreeViewItemViewModel) CreateViewModel(ruleItem));
+                // Top-level items get tree view models with no parent.
+                Rules.Add(CreateViewModel(ruleItem));
             }
             // The mapper is built after Rules has been filled, so it starts from collections that
             // already match.

@@ -30,7 +30,7 @@ namespace FileJuggler.ViewModels.Variables
         {
             get
             {
-                return ((Variable)fileContentsRegexBaseVariable).Content;
+                return fileContentsRegexBaseVariable.Content;
             }
         }
 
