@@ -8,7 +8,7 @@ namespace FileJuggler.ViewModels.Actions
 {
 	public class DefaultViewModel : ActionViewModel
 	{
-		public DefaultViewModel(Action condition, ViewModelServices viewModelServices) : base(viewModelServices)
+		public DefaultViewModel(Action action, ViewModelServices viewModelServices) : base(viewModelServices)
 		{
 		}
 	}

@@ -29,9 +29,9 @@ namespace FileJuggler.ViewModels.Actions
 		#endregion Declarations
 
 		#region Constructor
-		public SortInFoldersViewModel(SortInFolders rule, ViewModelServices viewModelServices) : base(viewModelServices)
+		public SortInFoldersViewModel(SortInFolders action, ViewModelServices viewModelServices) : base(viewModelServices)
 		{
-			sortInFolders = rule;
+			sortInFolders = action;
 			sortTypeItems.Add(new SortTypeComboboxItem() { SortType = SortType.Month, Name = "Month" });
 			sortTypeItems.Add(new SortTypeComboboxItem() { SortType = SortType.Day, Name = "Day" });
 			sortTypeItems.Add(new SortTypeComboboxItem() { SortType = SortType.Filetype, Name = "File type" });
