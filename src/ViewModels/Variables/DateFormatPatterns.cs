@@ -12,7 +12,7 @@ namespace FileJuggler.ViewModels.Variables
         {
             // A new dictionary is built on every call, so each caller can change its own copy
             // without affecting the others.
-            var patterns = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 {"yyyy", "Year, 4 digits"},
                 {"yy", "Year, 2 digits"}, 
@@ -27,7 +27,6 @@ namespace FileJuggler.ViewModels.Variables
                 {"ss", "Second"},
                 {"tt", "AM/PM"}
             };
-            return patterns;
         }
     }
 }
