@@ -497,8 +497,7 @@ namespace FileJuggler.Controls
                         }
                     }
 
-                    string dataFormat = DataFormats.FileDrop;
-                    dragData = new DataObject(dataFormat, dragFileList.ToArray());
+                    dragData = new DataObject(DataFormats.FileDrop, dragFileList.ToArray());
 
                     DragDrop.DoDragDrop(FileListView, dragData, DragDropEffects.Move);
                 }

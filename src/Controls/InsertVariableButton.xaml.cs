@@ -25,8 +25,7 @@ namespace FileJuggler.Controls
         {
             get
             {
-                var variables = (ObservableCollection<VariableViewModel>)GetValue(VariablesProperty);
-                return variables;
+                return (ObservableCollection<VariableViewModel>)GetValue(VariablesProperty);
             }
             set => SetValue(VariablesProperty, value);
         }
@@ -40,8 +39,7 @@ namespace FileJuggler.Controls
         {
             get
             {
-                var controlWithVariables = GetValue(TargetVariableTextBoxProperty);
-                return (VariableTextBox)controlWithVariables;
+                return (VariableTextBox)GetValue(TargetVariableTextBoxProperty);
             }
             set => SetValue(TargetVariableTextBoxProperty, value);
         }

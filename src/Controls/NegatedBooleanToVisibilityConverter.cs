@@ -20,8 +20,7 @@ namespace FileJuggler.Controls
 				throw new Exception("BoolToVisibilityConverter: Invalid input format: " + value.GetType().ToString());
 			}
 
-			bool b = (bool)value;
-			return b ? Visibility.Collapsed : Visibility.Visible;
+			return (bool)value ? Visibility.Collapsed : Visibility.Visible;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

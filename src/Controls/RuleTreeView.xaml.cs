@@ -124,8 +124,7 @@ namespace FileJuggler.Controls
 					{
 						// Any exception from the drag or the move, including the target-not-found
 						// case, ends up here instead of reaching the caller.
-						ExceptionReporter reporter = new ExceptionReporter();
-						reporter.ReportException(exception, false, false);
+						new ExceptionReporter().ReportException(exception, false, false);
 					}
 				}
 			}

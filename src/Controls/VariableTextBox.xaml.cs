@@ -130,8 +130,7 @@ namespace FileJuggler.Controls
             if (!innerRichTextBoxUpdating)
             {
                 textPropertyUpdating = true;
-                FlowDocument flowDoc = GetFlowDocumentFromText(Text);
-                InnerRichTextBox.Document = flowDoc;
+                InnerRichTextBox.Document = GetFlowDocumentFromText(Text);
                 InnerRichTextBox.CaretPosition = InnerRichTextBox.CaretPosition.DocumentEnd;
                 textPropertyUpdating = false;
             }
