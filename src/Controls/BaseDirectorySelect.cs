@@ -170,8 +170,8 @@ namespace FileJuggler.Controls
 			if (imageSource.Width > 20)
 			{
 				var rect = new Rect{X = 0, Y = 0, Width = 20, Height = 20};
-				var imageBrush = new ImageDrawing(imageSource, rect);
-				TextboxBackground = new DrawingBrush(imageBrush)
+				var imageDrawing = new ImageDrawing(imageSource, rect);
+				TextboxBackground = new DrawingBrush(imageDrawing)
 				{
 					AlignmentX = AlignmentX.Left,
 					Stretch = Stretch.None,
@@ -182,8 +182,8 @@ namespace FileJuggler.Controls
 			else
 			{
 				var rect = new Rect {X = 0, Y = 0, Width = 16, Height = 16 };
-				var imageBrush = new ImageDrawing(imageSource, rect);
-				TextboxBackground = new DrawingBrush(imageBrush)
+				var imageDrawing = new ImageDrawing(imageSource, rect);
+				TextboxBackground = new DrawingBrush(imageDrawing)
 				{
 					AlignmentX = AlignmentX.Left,
 					Stretch = Stretch.None,

@@ -67,7 +67,7 @@ namespace FileJuggler.Controls
             startUpdateTimer = new Timer();
             startUpdateTimer.Interval = 1000;
             startUpdateTimer.AutoReset = false;
-            startUpdateTimer.Elapsed += (args, timer) =>
+            startUpdateTimer.Elapsed += (sender, e) =>
             {
                 uiDispatcher.BeginInvoke(new Action(DoUpdate));
             };
