@@ -67,7 +67,7 @@ namespace FileJuggler.Controls
             startUpdateTimer = new Timer();
             startUpdateTimer.Interval = 1000;
             startUpdateTimer.AutoReset = false;
-            startUpdateTimer.Elapsed += (args, timer) =>
+            startUpdateTimer.Elapsed += (sender, e) =>
             {
                 uiDispatcher.BeginInvoke(new Action(DoUpdate));
             };
@@ -497,8 +497,7 @@ namespace FileJuggler.Controls
                         }
                     }
 
-                    string dataFormat = DataFormats.FileDrop;
-                    dragData = new DataObject(dataFormat, dragFileList.ToArray());
+                    dragData = new DataObject(DataFormats.FileDrop, dragFileList.ToArray());
 
                     DragDrop.DoDragDrop(FileListView, dragData, DragDropEffects.Move);
                 }
