@@ -49,7 +49,7 @@ namespace Microsoft.Shell
             }
             finally
             {
-                IntPtr p = _LocalFree(argv);
+                _LocalFree(argv);
             }
         }
 
